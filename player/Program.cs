@@ -14,15 +14,26 @@ public static class Program
 {
     public const float FRAME = 1f / 60f;
 
+    /// <summary>Where the output lines go; standard output in the player.</summary>
+    public static Action<string> Output = Console.WriteLine;
+
+    /// <summary>Where exceptions thrown by the game's scripts are reported; standard error in the player.</summary>
+    public static Action<string> Errors = Console.Error.WriteLine;
+
     private static Scene s_scene;
     private static string s_lastState = string.Empty;
+
+    static Program()
+    {
+        MiraLiaActivity.Printed += line => Output(line);
+        AudioSource.ClipStarted += clip => Output("audio " + clip.name);
+        EngineHost.ExceptionLogged += e => Errors("exception " + e);
+    }
 
     public static int Main(string[] args)
     {
         string data = args.Length >= 2 && args[0] == "--data" ? args[1] : Path.Combine(Path.GetTempPath(), "bowling-player");
-        MiraLiaActivity.Printed += Console.WriteLine;
-        AudioSource.ClipStarted += clip => Console.WriteLine("audio " + clip.name);
-        s_scene = Start(data);
+        Start(data);
 
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -31,13 +42,12 @@ public static class Program
             if (line.Length == 0 || line.StartsWith("#")) continue;
             try
             {
-                Execute(line);
+                Command(line);
             }
             catch (Exception e)
             {
-                Console.WriteLine("error " + e.GetBaseException().Message);
+                Errors("error " + e.GetBaseException().Message);
             }
-            PrintState();
         }
         return 0;
     }
@@ -48,10 +58,19 @@ public static class Program
         EngineHost.Reset();
         EngineHost.persistentDataPath = Path.Combine(dataFolder, "device");
         MiraLiaActivity.Reset(Path.Combine(dataFolder, "cloud"));
-        return Scene.Load();
+        s_lastState = string.Empty;
+        s_scene = Scene.Load();
+        return s_scene;
     }
 
-    public static void Execute(string line)
+    /// <summary>Carries out one command line and prints the state if it changed.</summary>
+    public static void Command(string line)
+    {
+        Execute(line);
+        PrintState();
+    }
+
+    private static void Execute(string line)
     {
         string[] words = line.Split(new[] { ' ' }, 2);
         string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
@@ -105,7 +124,7 @@ public static class Program
     {
         if (s_scene == null || s_scene.stateText.text == s_lastState) return;
         s_lastState = s_scene.stateText.text;
-        Console.WriteLine("state " + s_lastState);
+        Output("state " + s_lastState);
     }
 
     private static float Number(string text) { return float.Parse(text, CultureInfo.InvariantCulture); }

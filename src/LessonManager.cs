@@ -807,6 +807,7 @@ public class LessonManager : MonoBehaviour
 		}
 
 		RandomizeLessonStart();
+		InsertCustomWords();
 			
 		string log = "CurrentLesson:";
 		for (int i = 0; i < currentLesson.Count; i++)
@@ -1309,7 +1310,7 @@ public class LessonManager : MonoBehaviour
 				log += "\n" + p_privateWords[w].wordName;
 				// Private words use lesson 0 and the curriculum "custom", which keeps them out of
 				// lesson lists and lets InsertCustomWords find them.
-				words.Add(new WordList { word = p_privateWords[w].wordName.ToUpper(), lesson = 0, curriculum = "custom", family = string.Empty, phonics = new List<string>() });
+				words.Add(new WordList { word = p_privateWords[w].wordName.ToUpper(), lesson = 0, curriculum = "custom", family = string.Empty, phonics = new List<string>(), isEnabled = true });
 			}
 			Utils.Log(log);
 

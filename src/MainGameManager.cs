@@ -935,6 +935,7 @@ public class MainGameManager : MonoBehaviour {
                 OnBlockerActivate ();
 
                 m_interface.PlayMovieForWord (m_currentWord.ToLower ());
+                MonoBehaviourSingleton<AudioManager>.Instance.m_shouldRecordMessage = true;
             },
             null,
             delegate()
@@ -1112,6 +1113,7 @@ public class MainGameManager : MonoBehaviour {
         m_bowlingBall.AddOnStopCallback (OnBallStop);
         // The letter list is created fresh on each Init, so any earlier references are dropped.
         m_currentWordObjects = new List<GameObject> ();
+        m_interface.GetUserPrivateWords ();
 
         // Start game
         if (m_lessonManager.GetTutorialDone()) {
@@ -2146,6 +2148,10 @@ public class MainGameManager : MonoBehaviour {
 
     public void OnGetPrivateWords(string p_str)
     {
+        privateWords = PrivateWordsManager.ProcessPrivateWords (p_str);
+        if (privateWords != null) {
+            m_lessonManager.AssignPrivateWords (privateWords);
+        }
     }
 
     public void OnGetLostCharacters(string p_str)

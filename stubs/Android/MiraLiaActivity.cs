@@ -301,7 +301,7 @@ namespace com.miralia.BowlingGame
         {
             int count = m_replies.Count;
             int frame = Time.frameCount;
-            for (int i = 0; i < count && m_replies.Count > 0 && m_replies.Peek().frame < frame; i++)
+            for (int i = 0; i < count && m_replies.Count > 0 && m_replies.Peek().frame != frame; i++)
             {
                 Reply reply = m_replies.Dequeue();
                 GameObject target = GameObject.Find(reply.objectName);
