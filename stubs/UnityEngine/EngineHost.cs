@@ -124,14 +124,13 @@ namespace UnityEngine
 
             Physics.Simulate(Time.deltaTime);
 
-            foreach (MonoBehaviour b in LiveBehaviours())
+            List<Coroutine> due = LiveBehaviours().SelectMany(b => b.m_coroutines)
+                .Where(c => !c.m_done && c.Ready()).OrderBy(c => c.m_key).ThenBy(c => c.m_seq).ToList();
+            foreach (Coroutine c in due)
             {
-                foreach (Coroutine c in b.m_coroutines.ToList())
-                {
-                    if (c.m_done || b.m_destroyed || !c.Ready()) continue;
-                    c.Step();
-                    if (c.m_done) b.m_coroutines.Remove(c);
-                }
+                if (c.m_done || c.m_owner.m_destroyed || !c.Ready()) continue;
+                c.Step();
+                if (c.m_done) c.m_owner.m_coroutines.Remove(c);
             }
 
             foreach (MonoBehaviour b in LiveBehaviours())

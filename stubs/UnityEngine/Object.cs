@@ -298,6 +298,9 @@ namespace UnityEngine
         internal object m_waitFor;
         internal float m_resumeAt;
         internal bool m_done;
+        internal float m_key;
+        internal long m_seq;
+        private static long s_sequence;
 
         internal bool Ready()
         {
@@ -338,6 +341,10 @@ namespace UnityEngine
                 }
                 m_waitFor = current;
                 if (current is WaitForSeconds) m_resumeAt = Time.time + ((WaitForSeconds)current).m_seconds;
+                // Coroutines due in the same frame resume in the order their waits end, then in
+                // the order they yielded, as Unity's delayed calls do.
+                m_key = current is WaitForSeconds ? m_resumeAt : Time.time;
+                m_seq = ++s_sequence;
                 return;
             }
         }
