@@ -99,7 +99,7 @@ public static class Program
                 EasyTouch.Tap(new Vector2(Number(parts[0]), Number(parts[1])));
                 break;
             case "dbg":
-                foreach (GameObject g in EngineHost.AllObjects()) if (g.name.Contains(rest)) Console.WriteLine("dbg " + g.name + " " + g.transform.position + " active=" + g.activeInHierarchy + " vel=" + (g.GetComponent<Rigidbody>() != null ? g.GetComponent<Rigidbody>().velocity.ToString() : ""));
+                foreach (GameObject g in EngineHost.AllObjects()) if (g.name.Contains(rest)) Console.WriteLine("dbg " + g.name + " " + g.transform.position + " active=" + g.activeInHierarchy + " vel=" + (g.GetComponent<Rigidbody>() != null ? g.GetComponent<Rigidbody>().velocity.ToString() : "") + " scale=" + g.transform.localScale + (g.GetComponent<SphereCollider>() != null ? " r=" + g.GetComponent<SphereCollider>().radius : "") + (g.GetComponent<BowlingPin>() != null ? " down=" + g.GetComponent<BowlingPin>().GetIsDown() + " idx=" + g.GetComponent<BowlingPin>().GetIndex() + " kin=" + g.GetComponent<Rigidbody>().isKinematic + " col=" + g.GetComponent<Collider>().enabled : ""));
                 break;
             case "wait":
                 Wait(Number(parts[0]));
