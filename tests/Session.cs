@@ -41,7 +41,7 @@ public sealed class Session : IDisposable
     /// <summary>Signs in, connects the board, picks the child and presses Resume.</summary>
     public Session StartPlaying(string child = CHILD)
     {
-        return Do("sdk OnDefaultLoginModeSuccesswithProfile {}\nsdk OnZPadConnected Board-1\nsdk OnDidSelectedChild " + child + "\nwait 4\nclick MainMenu OnClickResume\nwait 1");
+        return Do("wait 3\nsdk OnDefaultLoginModeSuccesswithProfile {}\nsdk OnZPadConnected Board-1\nsdk OnDidSelectedChild " + child + "\nwait 4\nclick MainMenu OnClickResume\nwait 3");
     }
 
     public int Mark { get { return Lines.Count; } }

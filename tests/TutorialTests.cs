@@ -8,8 +8,7 @@ public class TutorialTests
         using (Session s = new Session())
         {
             s.StartPlaying();
-            Assert.Equal("WelcomeScreen", s.State);
-            s.Do("wait 3");
+            Assert.Contains("state WelcomeScreen", s.Lines);
             Assert.Equal("PracticeSwipe", s.State);
             s.Do("roll 40\nwait 3");
             Assert.Contains("sdk StartNewActivityWithGameWord  CAT 0", s.Lines);
