@@ -8,28 +8,6 @@ using Xunit;
 /// <summary>Start-up, the word list, child selection, progress loading and saving, cloud files.</summary>
 public class ProgressTests
 {
-    private static string SaveFile(string saveId, string updated, int lesson, string word, bool tutorialDone, params string[] sheets)
-    {
-        string entries = string.Join(",", sheets.Select((s, i) =>
-        {
-            string[] f = s.Split(',');
-            return "\"wordEntry" + i + "\":{\"word\":\"" + f[0] + "\",\"curriculum\":\"" + f[1] + "\",\"family\":\"" + f[2] + "\",\"score\":\"" + f[3] + "\",\"correct\":\"" + f[4] + "\",\"incorrect\":\"" + f[5] + "\"}";
-        }));
-        return "{\"childId\":\"c1\",\"saveId\":\"" + saveId + "\",\"lastWordlistVersion\":\"0\",\"lastUpdated\":\"" + updated + "\",\"lastLesson\":\"" + lesson
-            + "\",\"lastWord\":\"" + word + "\",\"tutorialDone\":\"" + tutorialDone + "\",\"lessonsDone\":\"False\",\"words\":{" + entries + "}}";
-    }
-
-    private static void Put(Session s, string place, string name, string text)
-    {
-        Directory.CreateDirectory(Path.Combine(s.Folder, place));
-        File.WriteAllText(Path.Combine(s.Folder, place, name), text);
-    }
-
-    private static JsonData Saved(Session s, string place = "cloud")
-    {
-        return JsonMapper.ToObject(File.ReadAllText(Path.Combine(s.Folder, place, "UserDatac1.bin")));
-    }
-
     [Fact]
     public void StartUpSavesAndUploadsTheDefaultWordListAndMusicFollowsSignIn()
     {
@@ -51,7 +29,7 @@ public class ProgressTests
     {
         using (Session s = new Session())
         {
-            Put(s, "cloud", "UserDatawordlist.bin", "{\"version\":\"3\",\"lastUpdated\":\"2030-01-01T00:00:00\",\"words\":{"
+            s.Put("cloud", "UserDatawordlist.bin", "{\"version\":\"3\",\"lastUpdated\":\"2030-01-01T00:00:00\",\"words\":{"
                 + "\"wordEntry0\":{\"word\":\"dog\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"og\"},"
                 + "\"wordEntry1\":{\"word\":\"log\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"og\"}}}");
             s.Scene = Program.Start(s.Folder);
@@ -75,7 +53,7 @@ public class ProgressTests
             File.Delete(avatar);
             Assert.NotNull(Object.FindObjectOfType<UserDataManager>().GetChildAvatarByURL("file://" + avatar));
             Assert.Equal("c1", Object.FindObjectOfType<RenterelInterface>().GetCurrentUser());
-            Assert.Equal("1", Saved(s)["lastLesson"].ToString());
+            Assert.Equal("1", s.Saved()["lastLesson"].ToString());
             Assert.Contains("sdk UploadFile " + Path.Combine(s.Folder, "device", "UserDatac1.bin"), s.Lines);
         }
     }
@@ -85,15 +63,15 @@ public class ProgressTests
     {
         using (Session s = new Session())
         {
-            Put(s, "device", "UserDatac1.bin", SaveFile("d1", "2020-01-01T00:00:00", 2, "PAN", true, "CAN,short,an,True,1,0"));
-            Put(s, "cloud", "UserDatac1.bin", SaveFile("d1", "2025-01-01T00:00:00", 4, "DOT", true, "HOT,short,ot,True,1,0"));
+            s.Put("device", "UserDatac1.bin", Session.SaveFile("d1", "2020-01-01T00:00:00", 2, "PAN", true, "CAN,short,an,True,1,0"));
+            s.Put("cloud", "UserDatac1.bin", Session.SaveFile("d1", "2025-01-01T00:00:00", 4, "DOT", true, "HOT,short,ot,True,1,0"));
             s.StartPlaying();
             Assert.Contains("sdk StartNewActivityWithGameWord  DOT 4", s.Lines);
         }
         using (Session s = new Session())
         {
-            Put(s, "device", "UserDatac1.bin", SaveFile("d1", "2030-01-01T00:00:00", 2, "PAN", true, "CAN,short,an,True,1,0"));
-            Put(s, "cloud", "UserDatac1.bin", SaveFile("d1", "2025-01-01T00:00:00", 4, "DOT", true, "HOT,short,ot,True,1,0"));
+            s.Put("device", "UserDatac1.bin", Session.SaveFile("d1", "2030-01-01T00:00:00", 2, "PAN", true, "CAN,short,an,True,1,0"));
+            s.Put("cloud", "UserDatac1.bin", Session.SaveFile("d1", "2025-01-01T00:00:00", 4, "DOT", true, "HOT,short,ot,True,1,0"));
             s.StartPlaying();
             Assert.Contains("sdk StartNewActivityWithGameWord  PAN 2", s.Lines);
         }
@@ -104,10 +82,10 @@ public class ProgressTests
     {
         using (Session s = new Session())
         {
-            Put(s, "device", "UserDatac1.bin", SaveFile("local", "2030-01-01T00:00:00", 2, "PAN", true, "CAT,short,at,True,2,0"));
-            Put(s, "cloud", "UserDatac1.bin", SaveFile("cloud", "2020-01-01T00:00:00", 5, "LOG", true, "CAT,short,at,False,3,1", "HAT,short,at,True,1,0"));
+            s.Put("device", "UserDatac1.bin", Session.SaveFile("local", "2030-01-01T00:00:00", 2, "PAN", true, "CAT,short,at,True,2,0"));
+            s.Put("cloud", "UserDatac1.bin", Session.SaveFile("cloud", "2020-01-01T00:00:00", 5, "LOG", true, "CAT,short,at,False,3,1", "HAT,short,at,True,1,0"));
             s.Do("wait 3\nsdk OnDidSelectedChild " + Session.CHILD + "\nwait 4");
-            JsonData saved = Saved(s);
+            JsonData saved = s.Saved();
             Assert.Equal("5", saved["lastLesson"].ToString());
             Assert.Equal("5", saved["words"]["wordEntry0"]["correct"].ToString());
             Assert.Equal("1", saved["words"]["wordEntry0"]["incorrect"].ToString());
@@ -124,7 +102,7 @@ public class ProgressTests
             s.StartPlaying("{\"ChildInfo\":{\"childId\":\"c1\",\"childLevel\":\"40\",\"profileImageURLString\":\"\"}}");
             Assert.Equal(11, s.Scene.lessons.currentLessonNumber);
             Assert.Contains(s.Lines, l => l.StartsWith("sdk StartNewActivityWithGameWord ") && l.EndsWith(" 11"));
-            JsonData saved = Saved(s);
+            JsonData saved = s.Saved();
             Assert.Equal("True", saved["tutorialDone"].ToString());
             Assert.Equal("CAT", saved["words"]["wordEntry0"]["word"].ToString());
             Assert.Equal("True", saved["words"]["wordEntry0"]["score"].ToString());
@@ -136,17 +114,16 @@ public class ProgressTests
     {
         using (Session s = new Session())
         {
-            Put(s, "cloud", "UserDatac1.bin", SaveFile("d1", "2025-01-01T00:00:00", 1, "HAT", true));
-            s.StartPlaying();
+            s.PlayingAt(1, "HAT");
             s.Do("roll\nwait 3\nsdk OnUpdateCharacters H\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters HA\nwait 3\nroll\nwait 3");
             int mark = s.Mark;
             s.Do("sdk OnUpdateCharacters HAT\nwait 1");
             Assert.Contains("sdk UploadFile " + Path.Combine(s.Folder, "device", "UserDatac1.bin"), s.Since(mark));
-            Assert.Equal("HAT", Saved(s)["words"]["wordEntry0"]["word"].ToString());
+            Assert.Equal("HAT", s.Saved()["words"]["wordEntry0"]["word"].ToString());
             s.Do("click MainGameManager OnSelectStepTapped 3\nwait 1");
-            Assert.Equal("12", Saved(s)["lastLesson"].ToString());
+            Assert.Equal("12", s.Saved()["lastLesson"].ToString());
             s.Do("click MainGameManager OnSelectStepTapped 1\nwait 1");
-            Assert.Equal("1", Saved(s)["lastLesson"].ToString());
+            Assert.Equal("1", s.Saved()["lastLesson"].ToString());
         }
     }
 

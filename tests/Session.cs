@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using LitJson;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,6 +43,40 @@ public sealed class Session : IDisposable
     public Session StartPlaying(string child = CHILD)
     {
         return Do("wait 3\nsdk OnDefaultLoginModeSuccesswithProfile {}\nsdk OnZPadConnected Board-1\nsdk OnDidSelectedChild " + child + "\nwait 4\nclick MainMenu OnClickResume\nwait 3");
+    }
+
+    public static string SaveFile(string saveId, string updated, int lesson, string word, bool tutorialDone, params string[] sheets)
+    {
+        string entries = string.Join(",", sheets.Select((s, i) =>
+        {
+            string[] f = s.Split(',');
+            return "\"wordEntry" + i + "\":{\"word\":\"" + f[0] + "\",\"curriculum\":\"" + f[1] + "\",\"family\":\"" + f[2] + "\",\"score\":\"" + f[3] + "\",\"correct\":\"" + f[4] + "\",\"incorrect\":\"" + f[5] + "\"}";
+        }));
+        return "{\"childId\":\"c1\",\"saveId\":\"" + saveId + "\",\"lastWordlistVersion\":\"0\",\"lastUpdated\":\"" + updated + "\",\"lastLesson\":\"" + lesson
+            + "\",\"lastWord\":\"" + word + "\",\"tutorialDone\":\"" + tutorialDone + "\",\"lessonsDone\":\"False\",\"words\":{" + entries + "}}";
+    }
+
+    public void Put(string place, string name, string text)
+    {
+        Directory.CreateDirectory(Path.Combine(Folder, place));
+        File.WriteAllText(Path.Combine(Folder, place, name), text);
+    }
+
+    public JsonData Saved(string place = "cloud")
+    {
+        return JsonMapper.ToObject(File.ReadAllText(Path.Combine(Folder, place, "UserDatac1.bin")));
+    }
+
+    /// <summary>A child whose cloud save is at the given lesson and word, past the tutorial, playing.</summary>
+    public Session PlayingAt(int lesson, string word)
+    {
+        Put("cloud", "UserDatac1.bin", SaveFile("d1", "2025-01-01T00:00:00", lesson, word, true));
+        return StartPlaying();
+    }
+
+    public T Find<T>(string name) where T : UnityEngine.Component
+    {
+        return UnityEngine.GameObject.Find(name).GetComponent<T>();
     }
 
     public int Mark { get { return Lines.Count; } }
