@@ -1033,6 +1033,7 @@ public class LessonManager : MonoBehaviour
 	/// </summary>
 	void BuildZeroPtsLesson()
 	{
+		currentLesson.Clear();
 		List<ScoreSheet> zeroPtWords = scoreSheets.Where(w => !w.score).ToList();
 		for (int i = 0; i < zeroPtWords.Count; i++)
 		{

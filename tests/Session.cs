@@ -56,6 +56,13 @@ public sealed class Session : IDisposable
             + "\",\"lastWord\":\"" + word + "\",\"tutorialDone\":\"" + tutorialDone + "\",\"lessonsDone\":\"False\",\"words\":{" + entries + "}}";
     }
 
+    /// <summary>Every word of the shipped list as a passed score sheet ("WORD,curriculum,family,True,1,0").</summary>
+    public static IEnumerable<string> AllWords()
+    {
+        return File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "Resources", "WordsList", "WordList.csv")).Skip(1)
+            .Select(l => l.Split(',')).Select(f => f[0] + "," + f[2] + "," + f[3] + ",True,1,0");
+    }
+
     public void Put(string place, string name, string text)
     {
         Directory.CreateDirectory(Path.Combine(Folder, place));
