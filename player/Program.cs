@@ -38,7 +38,7 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            line = line.Trim();
+            line = line.TrimStart();
             if (line.Length == 0 || line.StartsWith("#")) continue;
             try
             {
@@ -72,13 +72,14 @@ public static class Program
 
     private static void Execute(string line)
     {
-        string[] words = line.Split(new[] { ' ' }, 2);
+        string[] words = line.TrimEnd('\r').Split(new[] { ' ' }, 2);
         string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
         string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         switch (words[0])
         {
             case "sdk":
-                string[] sdk = rest.Split(new[] { ' ' }, 2);
+                // The message is kept as typed after one space: a board may start with empty slots.
+                string[] sdk = words[1].TrimStart().Split(new[] { ' ' }, 2);
                 MiraLiaActivity.instance.UserAction(sdk[0], sdk.Length > 1 ? sdk[1] : string.Empty);
                 break;
             case "click":
@@ -97,9 +98,6 @@ public static class Program
                 break;
             case "tap":
                 EasyTouch.Tap(new Vector2(Number(parts[0]), Number(parts[1])));
-                break;
-            case "dbg":
-                foreach (GameObject g in EngineHost.AllObjects()) if (g.name.Contains(rest)) Console.WriteLine("dbg " + g.name + " " + g.transform.position + " active=" + g.activeInHierarchy + " vel=" + (g.GetComponent<Rigidbody>() != null ? g.GetComponent<Rigidbody>().velocity.ToString() : "") + " scale=" + g.transform.localScale + (g.GetComponent<SphereCollider>() != null ? " r=" + g.GetComponent<SphereCollider>().radius : "") + (g.GetComponent<BowlingPin>() != null ? " down=" + g.GetComponent<BowlingPin>().GetIsDown() + " idx=" + g.GetComponent<BowlingPin>().GetIndex() + " kin=" + g.GetComponent<Rigidbody>().isKinematic + " col=" + g.GetComponent<Collider>().enabled : ""));
                 break;
             case "wait":
                 Wait(Number(parts[0]));
