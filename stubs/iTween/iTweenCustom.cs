@@ -13,18 +13,8 @@ public class iTweenCustom : MonoBehaviour
 {
     public enum EaseType
     {
-        easeInQuad, easeOutQuad, easeInOutQuad,
-        easeInCubic, easeOutCubic, easeInOutCubic,
-        easeInQuart, easeOutQuart, easeInOutQuart,
-        easeInQuint, easeOutQuint, easeInOutQuint,
-        easeInSine, easeOutSine, easeInOutSine,
-        easeInExpo, easeOutExpo, easeInOutExpo,
-        easeInCirc, easeOutCirc, easeInOutCirc,
-        linear, spring,
-        easeInBounce, easeOutBounce, easeInOutBounce,
-        easeInBack, easeOutBack, easeInOutBack,
-        easeInElastic, easeOutElastic, easeInOutElastic,
-        punch
+        linear, easeInQuad, easeInOutQuad, easeOutQuint, easeOutExpo,
+        easeInSine, easeOutSine, easeInOutSine, easeOutCirc, easeInOutCirc
     }
 
     public enum LoopType { none, loop, pingPong }
@@ -369,7 +359,7 @@ public class iTweenCustom : MonoBehaviour
         return (LoopType)Enum.Parse(typeof(LoopType), value.ToString(), true);
     }
 
-    /// <summary>The eased fraction for t in 0..1; 0 at the start and 1 at the end (punch returns to 0).</summary>
+    /// <summary>The eased fraction for t in 0..1; 0 at the start and 1 at the end.</summary>
     public static float Ease(EaseType type, float t)
     {
         if (t <= 0f)
@@ -378,97 +368,24 @@ public class iTweenCustom : MonoBehaviour
         }
         if (t >= 1f)
         {
-            return type == EaseType.punch ? 0f : 1f;
+            return 1f;
         }
         double x = t;
-        const double c1 = 1.70158;
-        const double c2 = c1 * 1.525;
-        const double c3 = c1 + 1;
         switch (type)
         {
-            case EaseType.linear: return t;
-            case EaseType.easeInQuad: return (float)PowIn(x, 2);
-            case EaseType.easeOutQuad: return (float)PowOut(x, 2);
-            case EaseType.easeInOutQuad: return (float)PowInOut(x, 2);
-            case EaseType.easeInCubic: return (float)PowIn(x, 3);
-            case EaseType.easeOutCubic: return (float)PowOut(x, 3);
-            case EaseType.easeInOutCubic: return (float)PowInOut(x, 3);
-            case EaseType.easeInQuart: return (float)PowIn(x, 4);
-            case EaseType.easeOutQuart: return (float)PowOut(x, 4);
-            case EaseType.easeInOutQuart: return (float)PowInOut(x, 4);
-            case EaseType.easeInQuint: return (float)PowIn(x, 5);
-            case EaseType.easeOutQuint: return (float)PowOut(x, 5);
-            case EaseType.easeInOutQuint: return (float)PowInOut(x, 5);
+            case EaseType.easeInQuad: return (float)(x * x);
+            case EaseType.easeInOutQuad: return (float)(x < 0.5 ? 2 * x * x : 1 - Math.Pow(-2 * x + 2, 2) / 2);
+            case EaseType.easeOutQuint: return (float)(1 - Math.Pow(1 - x, 5));
+            case EaseType.easeOutExpo: return (float)(1 - Math.Pow(2, -10 * x));
             case EaseType.easeInSine: return (float)(1 - Math.Cos(x * Math.PI / 2));
             case EaseType.easeOutSine: return (float)Math.Sin(x * Math.PI / 2);
             case EaseType.easeInOutSine: return (float)(-(Math.Cos(Math.PI * x) - 1) / 2);
-            case EaseType.easeInExpo: return (float)Math.Pow(2, 10 * x - 10);
-            case EaseType.easeOutExpo: return (float)(1 - Math.Pow(2, -10 * x));
-            case EaseType.easeInOutExpo:
-                return (float)(x < 0.5 ? Math.Pow(2, 20 * x - 10) / 2 : (2 - Math.Pow(2, -20 * x + 10)) / 2);
-            case EaseType.easeInCirc: return (float)(1 - Math.Sqrt(1 - x * x));
             case EaseType.easeOutCirc: return (float)Math.Sqrt(1 - (x - 1) * (x - 1));
             case EaseType.easeInOutCirc:
                 return (float)(x < 0.5
                     ? (1 - Math.Sqrt(1 - 4 * x * x)) / 2
                     : (Math.Sqrt(1 - Math.Pow(-2 * x + 2, 2)) + 1) / 2);
-            case EaseType.spring:
-                // A damped spring that overshoots and settles; cos(4.5 pi) = 0 makes it end on 1.
-                return (float)(1 - Math.Cos(x * Math.PI * 4.5) * Math.Exp(-6 * x));
-            case EaseType.easeInBounce: return (float)(1 - BounceOut(1 - x));
-            case EaseType.easeOutBounce: return (float)BounceOut(x);
-            case EaseType.easeInOutBounce:
-                return (float)(x < 0.5 ? (1 - BounceOut(1 - 2 * x)) / 2 : (1 + BounceOut(2 * x - 1)) / 2);
-            case EaseType.easeInBack: return (float)(c3 * x * x * x - c1 * x * x);
-            case EaseType.easeOutBack: return (float)(1 + c3 * Math.Pow(x - 1, 3) + c1 * Math.Pow(x - 1, 2));
-            case EaseType.easeInOutBack:
-                return (float)(x < 0.5
-                    ? Math.Pow(2 * x, 2) * ((c2 + 1) * 2 * x - c2) / 2
-                    : (Math.Pow(2 * x - 2, 2) * ((c2 + 1) * (x * 2 - 2) + c2) + 2) / 2);
-            case EaseType.easeInElastic:
-                return (float)(-Math.Pow(2, 10 * x - 10) * Math.Sin((x * 10 - 10.75) * (2 * Math.PI / 3)));
-            case EaseType.easeOutElastic:
-                return (float)(Math.Pow(2, -10 * x) * Math.Sin((x * 10 - 0.75) * (2 * Math.PI / 3)) + 1);
-            case EaseType.easeInOutElastic:
-                {
-                    double c5 = 2 * Math.PI / 4.5;
-                    return (float)(x < 0.5
-                        ? -(Math.Pow(2, 20 * x - 10) * Math.Sin((20 * x - 11.125) * c5)) / 2
-                        : Math.Pow(2, -20 * x + 10) * Math.Sin((20 * x - 11.125) * c5) / 2 + 1);
-                }
-            case EaseType.punch:
-                // A kick out to the full amount that wobbles back to the start.
-                return (float)(Math.Sin(x * Math.PI * 3) * Math.Pow(1 - x, 2) / 0.55);
         }
         return t;
-    }
-
-    static double PowIn(double x, int n) { return Math.Pow(x, n); }
-    static double PowOut(double x, int n) { return 1 - Math.Pow(1 - x, n); }
-    static double PowInOut(double x, int n)
-    {
-        return x < 0.5 ? Math.Pow(2, n - 1) * Math.Pow(x, n) : 1 - Math.Pow(-2 * x + 2, n) / 2;
-    }
-
-    static double BounceOut(double x)
-    {
-        const double n1 = 7.5625;
-        const double d1 = 2.75;
-        if (x < 1 / d1)
-        {
-            return n1 * x * x;
-        }
-        if (x < 2 / d1)
-        {
-            x -= 1.5 / d1;
-            return n1 * x * x + 0.75;
-        }
-        if (x < 2.5 / d1)
-        {
-            x -= 2.25 / d1;
-            return n1 * x * x + 0.9375;
-        }
-        x -= 2.625 / d1;
-        return n1 * x * x + 0.984375;
     }
 }
