@@ -8,7 +8,6 @@ using System.IO;
 using System.Net.Http;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -152,52 +151,50 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Downloads a file path or an http(s) URL in the background; isDone turns true when it ends,
-    /// and error holds the reason a download failed.
+    /// Downloads a file path or an http(s) URL. The download completes within the frame that
+    /// starts it, so frames run as fast as the machine goes stay repeatable; error holds the
+    /// reason a download failed.
     /// </summary>
     public class WWW : IDisposable
     {
         private static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-        private readonly Task<byte[]> m_task;
+        private readonly byte[] m_bytes = new byte[0];
 
         public string url { get; private set; }
+
+        public string error { get; private set; }
 
         public WWW(string url)
         {
             this.url = url;
-            m_task = Fetch(url);
+            try
+            {
+                m_bytes = Fetch(url);
+            }
+            catch (Exception e)
+            {
+                Exception cause = e.GetBaseException();
+                error = cause is FileNotFoundException || cause is DirectoryNotFoundException ? "Couldn't open file " + url : cause.Message;
+            }
         }
 
-        private static Task<byte[]> Fetch(string url)
+        private static byte[] Fetch(string url)
         {
             if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
-                return Task.Run(async () =>
+                using (HttpResponseMessage response = s_client.GetAsync(url).GetAwaiter().GetResult())
                 {
-                    using (HttpResponseMessage response = await s_client.GetAsync(url))
-                    {
-                        if (!response.IsSuccessStatusCode) throw new IOException((int)response.StatusCode + " " + response.ReasonPhrase);
-                        return await response.Content.ReadAsByteArrayAsync();
-                    }
-                });
+                    if (!response.IsSuccessStatusCode) throw new IOException((int)response.StatusCode + " " + response.ReasonPhrase);
+                    return response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                }
             }
             string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url;
-            return Task.Run(() => File.ReadAllBytes(path));
+            return File.ReadAllBytes(path);
         }
 
-        public bool isDone { get { return m_task.IsCompleted; } }
+        public bool isDone { get { return true; } }
 
-        public string error
-        {
-            get
-            {
-                if (!m_task.IsCompleted || !m_task.IsFaulted) return null;
-                Exception e = m_task.Exception.GetBaseException();
-                return e is FileNotFoundException || e is DirectoryNotFoundException ? "Couldn't open file " + url : e.Message;
-            }
-        }
-
-        public byte[] bytes { get { return m_task.IsCompleted && !m_task.IsFaulted ? m_task.Result : new byte[0]; } }
+        public byte[] bytes { get { return m_bytes; } }
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
