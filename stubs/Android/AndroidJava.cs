@@ -14,7 +14,7 @@ namespace UnityEngine
     }
 
     /// <summary>A Java object; here a wrapped C# object whose public methods are called by name.</summary>
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         internal readonly object m_target;
         internal readonly Type m_type;
@@ -35,10 +35,6 @@ namespace UnityEngine
         public T Call<T>(string methodName, params object[] args)
         {
             return Wrap<T>(Invoke(methodName, args));
-        }
-
-        public void Dispose()
-        {
         }
 
         object Invoke(string methodName, object[] args)
@@ -130,12 +126,6 @@ namespace UnityEngine
             { "com.miralia.BowlingGame.MiraLiaActivity", typeof(com.miralia.BowlingGame.MiraLiaActivity) },
         };
 
-        /// <summary>Host hook: makes a C# class answer for a Java class name.</summary>
-        public static void Register(string javaClassName, Type type)
-        {
-            s_classes[javaClassName] = type;
-        }
-
         public AndroidJavaClass(string className) : base(null, Find(className))
         {
         }
@@ -150,7 +140,7 @@ namespace UnityEngine
             return type;
         }
 
-        /// <summary>Reads a static field (or property) of the class.</summary>
+        /// <summary>Reads a static field of the class.</summary>
         public T GetStatic<T>(string fieldName)
         {
             const BindingFlags flags = BindingFlags.Public | BindingFlags.Static;
@@ -158,11 +148,6 @@ namespace UnityEngine
             if (field != null)
             {
                 return Wrap<T>(field.GetValue(null));
-            }
-            PropertyInfo property = m_type.GetProperty(fieldName, flags);
-            if (property != null)
-            {
-                return Wrap<T>(property.GetValue(null));
             }
             throw new AndroidJavaException("java.lang.NoSuchFieldError: no static field " + fieldName + " in " + m_type.FullName);
         }

@@ -37,8 +37,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-
         public static void UnloadAsset(Object assetToUnload) { }
     }
 
@@ -69,8 +67,6 @@ namespace UnityEngine
     public static class Screen
     {
         public static int sleepTimeout = SleepTimeout.SystemSetting;
-        public static int width = 1920;
-        public static int height = 1080;
     }
 
     public static class Debug
@@ -113,8 +109,6 @@ namespace UnityEngine
 
         internal static void Reload() { s_values = null; }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-
         public static int GetInt(string key, int defaultValue = 0)
         {
             string v;
@@ -139,8 +133,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) { Set(key, value); }
 
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-
         private static void Set(string key, string value)
         {
             Values[key] = value;
@@ -155,7 +147,7 @@ namespace UnityEngine
     /// starts it, so frames run as fast as the machine goes stay repeatable; error holds the
     /// reason a download failed.
     /// </summary>
-    public class WWW : IDisposable
+    public class WWW
     {
         private static readonly HttpClient s_client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly byte[] m_bytes = new byte[0];
@@ -209,8 +201,6 @@ namespace UnityEngine
         }
 
         public AudioClip audioClip { get { return AudioClip.FromWav(Path.GetFileNameWithoutExtension(url), bytes); } }
-
-        public void Dispose() { }
     }
 
     public class Texture : Object

@@ -11,7 +11,6 @@ namespace UnityEngine
         public float length { get; internal set; }
         public int frequency { get; internal set; }
         public int channels { get; internal set; }
-        public int samples { get { return (int)(length * frequency); } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
@@ -52,7 +51,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool playOnAwake;
 
         private bool m_playing;
         private bool m_paused;
@@ -121,8 +119,6 @@ namespace UnityEngine
         }
 
         public static bool IsRecording(string deviceName) { return Time.unscaledTime < s_recordingUntil; }
-
-        public static void End(string deviceName) { s_recordingUntil = -1f; }
     }
 }
 

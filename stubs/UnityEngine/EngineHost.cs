@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float fixedDeltaTime = 0.02f;
         public static float timeScale = 1f;
     }
 
@@ -90,13 +89,6 @@ namespace UnityEngine
             {
                 if (go.activeInHierarchy) AwakeAll(go);
             }
-        }
-
-        /// <summary>Runs frames for the given game time, at a fixed step of dt seconds.</summary>
-        public static void Run(float seconds, float dt = 1f / 60f)
-        {
-            int frames = Math.Max(1, (int)Math.Round(seconds / dt));
-            for (int i = 0; i < frames; i++) Step(dt);
         }
 
         /// <summary>One frame: Start, Update, physics, coroutines, invokes, then destroys.</summary>

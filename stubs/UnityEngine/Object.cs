@@ -58,11 +58,6 @@ namespace UnityEngine
             return EngineHost.Clone(original, position, rotation);
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)EngineHost.Clone(original, null, null);
-        }
-
         public static T FindObjectOfType<T>() where T : Object
         {
             return (T)FindObjectOfType(typeof(T));
@@ -132,8 +127,6 @@ namespace UnityEngine
             if (wasActive && !isActive) EngineHost.OnDeactivated(this);
             if (!wasActive && isActive) EngineHost.OnActivated(this);
         }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -263,8 +256,6 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
-
-        public bool CompareTag(string tag) { return m_gameObject.tag == tag; }
     }
 
     public class Behaviour : Component
@@ -285,8 +276,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled { get { return m_enabled && m_gameObject.activeInHierarchy; } }
     }
 
     public class Coroutine : YieldInstruction
@@ -426,13 +415,9 @@ namespace UnityEngine
 
         public bool IsInvoking(string methodName) { return m_invokes.Any(i => i.Key == methodName); }
 
-        public bool IsInvoking() { return m_invokes.Count > 0; }
-
         public void CancelInvoke(string methodName) { m_invokes.RemoveAll(i => i.Key == methodName); }
 
         public void CancelInvoke() { m_invokes.Clear(); }
-
-        public static void print(object message) { Debug.Log(message); }
 
         /// <summary>
         /// Calls a method by name, private ones too, as Unity's messages do. A method returning
@@ -471,15 +456,20 @@ namespace UnityEngine
             return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        private static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
+
+        /// <summary>Looked up once per type, name and parameter count: Update is found every frame.</summary>
         internal static MethodInfo FindMethod(Type type, string name, int parameterCount)
         {
-            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            MethodInfo found;
+            if (s_methods.TryGetValue((type, name, parameterCount), out found)) return found;
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
             {
-                MethodInfo found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                found = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parameterCount && !m.IsGenericMethodDefinition);
-                if (found != null) return found;
             }
-            return null;
+            s_methods[(type, name, parameterCount)] = found;
+            return found;
         }
     }
 

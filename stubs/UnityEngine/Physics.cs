@@ -28,25 +28,19 @@ namespace UnityEngine
         public Collider collider;
 
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public struct ContactPoint
     {
         public Vector3 point;
-        public Collider thisCollider;
-        public Collider otherCollider;
     }
 
     public class Collision
     {
         public Collider collider;
         public ContactPoint[] contacts;
-        public Vector3 relativeVelocity;
 
         public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public struct LayerMask
@@ -68,8 +62,6 @@ namespace UnityEngine
             return s_names.Count - 1;
         }
 
-        public static string LayerToName(int layer) { return layer < s_names.Count ? s_names[layer] : string.Empty; }
-
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -87,8 +79,6 @@ namespace UnityEngine
         public bool isKinematic;
         public bool useGravity = true;
         internal Vector3 m_force;
-
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 
@@ -300,16 +290,10 @@ namespace UnityEngine
 
         private static Collision MakeCollision(Collider self, Collider other)
         {
-            Vector3 point = other.ClosestPoint(self.Center());
-            Rigidbody ra = self.attachedRigidbody;
-            Rigidbody rb = other.attachedRigidbody;
-            Vector3 va = ra != null ? ra.velocity : Vector3.zero;
-            Vector3 vb = rb != null ? rb.velocity : Vector3.zero;
             return new Collision
             {
                 collider = other,
-                relativeVelocity = vb - va,
-                contacts = new[] { new ContactPoint { point = point, thisCollider = self, otherCollider = other } }
+                contacts = new[] { new ContactPoint { point = other.ClosestPoint(self.Center()) } }
             };
         }
 
@@ -345,11 +329,6 @@ namespace UnityEngine
                 }
             }
             return found;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            return Raycast(ray, out hitInfo, float.PositiveInfinity, ~0);
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius)

@@ -30,8 +30,6 @@ namespace UnityEngine
             set { SetParent(value, true); }
         }
 
-        public int childCount { get { return m_children.Count; } }
-
         public Transform GetChild(int index) { return m_children[index]; }
 
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
@@ -128,11 +126,6 @@ namespace UnityEngine
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
 
         public void Rotate(float x, float y, float z, Space relativeTo) { Rotate(new Vector3(x, y, z), relativeTo); }
-
-        public Transform Find(string name)
-        {
-            return m_children.Find(c => c.gameObject.name == name);
-        }
     }
 
     public sealed class RectTransform : Transform

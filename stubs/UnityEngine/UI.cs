@@ -10,31 +10,16 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }
 
 namespace UnityEngine.Events
 {
-    public class UnityEvent
-    {
-        private readonly List<Action> m_listeners = new List<Action>();
-
-        public void AddListener(Action call) { m_listeners.Add(call); }
-
-        public void RemoveAllListeners() { m_listeners.Clear(); }
-
-        public void Invoke() { foreach (Action call in m_listeners.ToArray()) call(); }
-    }
-
     public class UnityEvent<T>
     {
         private readonly List<Action<T>> m_listeners = new List<Action<T>>();
 
         public void AddListener(Action<T> call) { m_listeners.Add(call); }
-
-        public void RemoveAllListeners() { m_listeners.Clear(); }
 
         public void Invoke(T arg) { foreach (Action<T> call in m_listeners.ToArray()) call(arg); }
     }
@@ -89,15 +74,9 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable = true;
-    }
+    public class Selectable : MonoBehaviour { }
 
-    public class Button : Selectable
-    {
-        public Events.UnityEvent onClick = new Events.UnityEvent();
-    }
+    public class Button : Selectable { }
 
     public class Slider : Selectable
     {

@@ -42,9 +42,6 @@ public class iTweenCustom : MonoBehaviour
     float m_to;
     float m_value;
 
-    /// <summary>The tween's "name" argument, if any.</summary>
-    public string tweenName;
-
     /// <summary>Builds the argument table from key, value pairs.</summary>
     public static Hashtable Hash(params object[] args)
     {
@@ -123,7 +120,6 @@ public class iTweenCustom : MonoBehaviour
         m_loop = Has("looptype") ? ToLoop(args["looptype"]) : LoopType.none;
         m_ignoreTimeScale = Has("ignoretimescale") && Convert.ToBoolean(args["ignoretimescale"]);
         m_isLocal = Has("islocal") && Convert.ToBoolean(args["islocal"]);
-        tweenName = args["name"] as string;
     }
 
     void Update()
