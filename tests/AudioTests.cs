@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 public class AudioTests
@@ -35,14 +34,9 @@ public class AudioTests
         {
             s.PlayingAt(1, "HAT");
             s.Do("hold SettingsButton\nslider BGMSlider 0.5\nslider SFXSlider 0\nslider VOXSlider 1");
-            AudioMixer mixer = (AudioMixer)typeof(AudioManager).GetField("m_audioMixer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Object.FindObjectOfType<AudioManager>());
-            float bgm, sfx, vox;
-            mixer.GetFloat("BGMVolume", out bgm);
-            mixer.GetFloat("SFXVolume", out sfx);
-            mixer.GetFloat("VFXVolume", out vox);
-            Assert.Equal(-12.04f, bgm, 2);
-            Assert.Equal(-80f, sfx);
-            Assert.Equal(0f, vox);
+            Assert.Equal(-12.04f, s.Decibels("BGMVolume"), 2);
+            Assert.Equal(-80f, s.Decibels("SFXVolume"));
+            Assert.Equal(0f, s.Decibels("VFXVolume"));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 /// <summary>Logout, the pause prompt, the main-menu panel, the board connection and taps.</summary>
@@ -25,15 +24,6 @@ public class MenuTests
         }
     }
 
-    private static float VoiceDecibels()
-    {
-        AudioManager audio = Object.FindObjectOfType<AudioManager>();
-        AudioMixer mixer = (AudioMixer)typeof(AudioManager).GetField("m_audioMixer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(audio);
-        float decibel;
-        mixer.GetFloat("VFXVolume", out decibel);
-        return decibel;
-    }
-
     [Fact]
     public void ThePausePromptResumesChangesStepBehindTheLockAndKeepsVolumes()
     {
@@ -55,12 +45,12 @@ public class MenuTests
             Assert.Equal("CURRICULUM:\nSTEP 2", GameObject.Find("StepSelectLabel").GetComponent<UnityEngine.UI.Text>().text);
             s.Do("hold SettingsButton\nslider BGMSlider 0.5\nslider VOXSlider 0");
             Assert.Equal("sdk SetBGMVolume 50", s.Lines.Last(l => l.StartsWith("sdk")));
-            Assert.Equal(-80f, VoiceDecibels());
+            Assert.Equal(-80f, s.Decibels("VFXVolume"));
             using (Session again = new Session(s.Folder))
             {
                 again.Do("wait 0.5");
                 Assert.Contains("sdk SetBGMVolume 50", again.Lines);
-                Assert.Equal(-80f, VoiceDecibels());
+                Assert.Equal(-80f, again.Decibels("VFXVolume"));
             }
         }
     }

@@ -77,7 +77,7 @@ public class PlayTests
             s.Do("sdk OnGetLostCharacters [{\"id\":\"1\",\"letter\":\"H\",\"missingCharacter\":false},{\"id\":\"2\",\"letter\":\"A\",\"missingCharacter\":false},{\"id\":\"3\",\"letter\":\"T\",\"missingCharacter\":true}]");
             s.PlayingAt(1, "HAT");
             Assert.Equal(new[] { 'H', 'A' }, s.Scene.game.m_totalAvailableLetters);
-            s.Do("roll\nwait 3\nsdk OnUpdateCharacters H\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters HA\nwait 3\nroll\nwait 3");
+            s.Do(Session.HAT_UP_TO_T);
             Assert.Contains("sdk EndActivity 1", s.Lines);
         }
     }
@@ -109,7 +109,7 @@ public class PlayTests
         using (Session s = new Session())
         {
             s.PlayingAt(1, "HAT");
-            s.Do("roll\nwait 3\nsdk OnUpdateCharacters H\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters HA\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters HAT\nwait 7");
+            s.Do(Session.HAT_UP_TO_T + "\nsdk OnUpdateCharacters HAT\nwait 7");
             Assert.Equal("WaitingForVoice", s.State);
             AudioManager audio = Object.FindObjectOfType<AudioManager>();
             Assert.True(audio.m_microphoneIcon.activeSelf);

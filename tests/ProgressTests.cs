@@ -115,7 +115,7 @@ public class ProgressTests
         using (Session s = new Session())
         {
             s.PlayingAt(1, "HAT");
-            s.Do("roll\nwait 3\nsdk OnUpdateCharacters H\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters HA\nwait 3\nroll\nwait 3");
+            s.Do(Session.HAT_UP_TO_T);
             int mark = s.Mark;
             s.Do("sdk OnUpdateCharacters HAT\nwait 1");
             Assert.Contains("sdk UploadFile " + Path.Combine(s.Folder, "device", "UserDatac1.bin"), s.Since(mark));

@@ -15,6 +15,9 @@ public sealed class Session : IDisposable
 {
     public const string CHILD = "{\"ChildInfo\":{\"childId\":\"c1\",\"childLevel\":\"1\",\"profileImageURLString\":\"\"}}";
 
+    /// <summary>On HAT: rolls for H and places it, rolls for A and places it, then rolls for T.</summary>
+    public const string HAT_UP_TO_T = "roll\nwait 3\nsdk OnUpdateCharacters H\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters HA\nwait 3\nroll\nwait 3";
+
     public readonly List<string> Lines = new List<string>();
     public readonly List<string> Errors = new List<string>();
     public readonly string Folder;
@@ -84,6 +87,17 @@ public sealed class Session : IDisposable
     public T Find<T>(string name) where T : UnityEngine.Component
     {
         return UnityEngine.GameObject.Find(name).GetComponent<T>();
+    }
+
+    /// <summary>The audio mixer's value for one of AudioManager's volume names.</summary>
+    public float Decibels(string volumeName)
+    {
+        UnityEngine.Audio.AudioMixer mixer = (UnityEngine.Audio.AudioMixer)typeof(AudioManager)
+            .GetField("m_audioMixer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .GetValue(UnityEngine.Object.FindObjectOfType<AudioManager>());
+        float decibel;
+        mixer.GetFloat(volumeName, out decibel);
+        return decibel;
     }
 
     public int Mark { get { return Lines.Count; } }
