@@ -856,7 +856,9 @@ public class ServerAccess : MonoBehaviour {
 
 		// Entries are cleared only after the JSON has been validated, so a bad payload leaves the
 		// current list in place.
+		int version = m_version;
 		ResetWordlistData();
+		m_version = version;
 		
 		StopWordListDownloadTimer();
 		

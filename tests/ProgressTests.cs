@@ -25,17 +25,22 @@ public class ProgressTests
     }
 
     [Fact]
-    public void ANewerWordListInTheCloudReplacesTheDefault()
+    public void ANewerWordListInTheCloudReplacesTheDeviceCopyAndKeepsItsVersion()
     {
         using (Session s = new Session())
         {
-            s.Put("cloud", "UserDatawordlist.bin", "{\"version\":\"3\",\"lastUpdated\":\"2030-01-01T00:00:00\",\"words\":{"
-                + "\"wordEntry0\":{\"word\":\"dog\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"og\"},"
-                + "\"wordEntry1\":{\"word\":\"log\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"og\"}}}");
+            s.Put("device", "UserDatawordlist.bin", "{\"version\":\"2\",\"lastUpdated\":\"2020-01-01T00:00:00\",\"words\":{"
+                + "\"wordEntry0\":{\"word\":\"cat\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"at\"}}}");
+            s.Put("cloud", "UserDatawordlist.bin", "{\"version\":\"4\",\"lastUpdated\":\"2030-01-01T00:00:00\",\"words\":{"
+                + "\"wordEntry0\":{\"word\":\"cat\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"at\"},"
+                + "\"wordEntry1\":{\"word\":\"dog\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"og\"},"
+                + "\"wordEntry2\":{\"word\":\"log\",\"lesson\":\"1\",\"curriculum\":\"short\",\"family\":\"og\"}}}");
+            s.Put("cloud", "UserDatac1.bin", Session.SaveFile("d1", "2025-01-01T00:00:00", 1, "DOG", true).Replace("\"lastWordlistVersion\":\"0\"", "\"lastWordlistVersion\":\"4\""));
             s.Scene = Program.Start(s.Folder);
-            s.Do("wait 0.5");
-            Assert.Equal(new[] { "DOG", "LOG" }, s.Scene.lessons.words.Select(w => w.word));
-            Assert.Contains("\"word\":\"dog\"", File.ReadAllText(Path.Combine(s.Folder, "device", "UserDatawordlist.bin")));
+            s.StartPlaying();
+            Assert.Equal(new[] { "CAT", "DOG", "LOG" }, s.Scene.lessons.words.Select(w => w.word));
+            Assert.Equal("4", JsonMapper.ToObject(File.ReadAllText(Path.Combine(s.Folder, "device", "UserDatawordlist.bin")))["version"].ToString());
+            Assert.Contains("sdk StartNewActivityWithGameWord  DOG 1", s.Lines);
         }
     }
 
