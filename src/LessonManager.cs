@@ -1302,6 +1302,7 @@ public class LessonManager : MonoBehaviour
 
 	public void AssignPrivateWords(PrivateWord[] p_privateWords)
 	{
+		words.RemoveAll(w => w.curriculum == "custom");
 		if (p_privateWords.Length > 0)
 		{
 			// Add custom words to wordlist

@@ -2149,9 +2149,7 @@ public class MainGameManager : MonoBehaviour {
     public void OnGetPrivateWords(string p_str)
     {
         privateWords = PrivateWordsManager.ProcessPrivateWords (p_str);
-        if (privateWords != null) {
-            m_lessonManager.AssignPrivateWords (privateWords);
-        }
+        m_lessonManager.AssignPrivateWords (privateWords ?? new PrivateWord[0]);
     }
 
     public void OnGetLostCharacters(string p_str)

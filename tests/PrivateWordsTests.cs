@@ -23,8 +23,10 @@ public class PrivateWordsTests
                 File.WriteAllBytes(Path.Combine(s.Folder, name + ".png"), new Texture2D(4, 4).EncodeToPNG());
                 File.Copy(Path.Combine(System.AppContext.BaseDirectory, "Resources", "Audio", "Words", "Wrd-Zip.wav"), Path.Combine(s.Folder, name + ".wav"));
             }
-            s.Do("sdk OnGetPrivateWords [" + Word("sun", "w1", s.Folder) + "," + Word("mop", "w2", s.Folder) + "]");
+            string both = "sdk OnGetPrivateWords [" + Word("sun", "w1", s.Folder) + "," + Word("mop", "w2", s.Folder) + "]";
+            s.Do(both);
             s.PlayingAt(1, "HAT");
+            s.Do(both + "\nwait 0.1");
             string device = Path.Combine(s.Folder, "device");
             Assert.True(File.Exists(Path.Combine(device, "ACCc1.txt")));
             Assert.True(File.Exists(Path.Combine(device, "IMGw1.png")) && File.Exists(Path.Combine(device, "VFXw2.wav")));
@@ -41,6 +43,8 @@ public class PrivateWordsTests
             s.Do("sdk OnGetPrivateWords [" + Word("sun", "w1", s.Folder) + "]\nwait 0.5");
             Assert.False(File.Exists(Path.Combine(device, "IMGw2.png")));
             Assert.True(File.Exists(Path.Combine(device, "IMGw1.png")));
+            s.Do("sdk OnGetPrivateWords []\nwait 0.1");
+            Assert.DoesNotContain(s.Scene.lessons.words, w => w.curriculum == "custom");
         }
     }
 }
