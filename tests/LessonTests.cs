@@ -111,21 +111,22 @@ public class LessonTests
     }
 
     [Fact]
-    public void AfterTheLastLessonIsPassedLessonsCycle()
+    public void AfterTheLastLessonIsPassedLessonsCycleWithinTheChosenStep()
     {
         string[] lastLesson = { "BLIP", "BLOCK", "FLOP", "FLED" };
         IEnumerable<string> passed = Session.AllWords().Where(w => !lastLesson.Contains(w.Split(',')[0]));
         using (Session s = Child(16, "BLIP", passed))
         {
             LessonManager lessons = s.Scene.lessons;
-            Assert.Equal(16, lessons.currentLessonNumber);
-            for (int i = 0; i < 30 && !Field<bool>(lessons, "lessonsDone"); i++)
+            s.Do("click MainGameManager OnSelectStepTapped 3\nwait 1");
+            for (int i = 0; i < 100 && !Field<bool>(lessons, "lessonsDone"); i++)
             {
                 Board(lessons, lessons.GetCurrentWord());
                 lessons.NextWord();
             }
             Assert.True(Field<bool>(lessons, "lessonsDone"));
-            Assert.InRange(lessons.currentLessonNumber, 1, 16);
+            Assert.InRange(lessons.currentLessonNumber, 12, 16);
+            Assert.NotEmpty(Field<List<WordList>>(lessons, "currentLesson"));
         }
     }
 }

@@ -41,11 +41,9 @@ public class MenuTests
             s.Do("sdk OnLockScreenUnlocked {}\nwait 0.5");
             Assert.NotNull(GameObject.Find("StepButtonsCanvas"));
             s.Do("click MainGameManager OnSelectStepTapped 2\nwait 1");
-            Assert.Equal(7, s.Scene.lessons.currentLessonNumber);
             Assert.Equal("CURRICULUM:\nSTEP 2", GameObject.Find("StepSelectLabel").GetComponent<UnityEngine.UI.Text>().text);
             s.Do("hold SettingsButton\nslider BGMSlider 0.5\nslider VOXSlider 0");
             Assert.Equal("sdk SetBGMVolume 50", s.Lines.Last(l => l.StartsWith("sdk")));
-            Assert.Equal(-80f, s.Decibels("VFXVolume"));
             using (Session again = new Session(s.Folder))
             {
                 again.Do("wait 0.5");

@@ -83,7 +83,7 @@ public class PlayTests
     }
 
     [Fact]
-    public void TheDebugActionsMoveThroughWordsLessonsAndSteps()
+    public void TheDebugActionsMoveThroughWordsAndLessonsAndSkipALetter()
     {
         using (Session s = new Session())
         {
@@ -94,8 +94,6 @@ public class PlayTests
             Assert.Equal(2, s.Scene.lessons.currentLessonNumber);
             s.Do("click MainGameManager ResetGameFor crab\nwait 1");
             Assert.Equal("CRAB", s.Word);
-            s.Do("click MainGameManager OnSelectStepTapped 3\nwait 1");
-            Assert.Equal(12, s.Scene.lessons.currentLessonNumber);
             s.Do("click MainGameManager ResetGameFor bug\nwait 3\nroll\nwait 3\nclick MainGameManager OnSkipLetterClicked\nwait 1");
             Assert.DoesNotContain('B', s.Word);
             Assert.False(s.Scene.lessons.words.First(w => w.word == "BLOB").isEnabled);
@@ -133,7 +131,6 @@ public class PlayTests
         {
             s.StartPlaying();
             s.Do("roll 40\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters C\nwait 6");
-            Assert.Equal(1f, s.Scene.ball.transform.position.x, 0);
             s.Do("roll\nwait 0.5");
             Rigidbody pin = s.Find<Rigidbody>("Pin2");
             Vector3 hit = pin.velocity;

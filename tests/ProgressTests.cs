@@ -133,23 +133,18 @@ public class ProgressTests
     }
 
     [Fact]
-    public void CloudFilesGoUpAndComeBackDown()
+    public void AChildsUploadedProgressComesBackOnAFreshDevice()
     {
         using (Session s = new Session())
         {
-            string file = Path.Combine(s.Folder, "note.bin");
-            File.WriteAllText(file, "hello");
-            RenterelInterface sdk = Object.FindObjectOfType<RenterelInterface>();
-            string downloaded = null;
-            sdk.OnDownloadFileEvent += bytes => downloaded = System.Text.Encoding.UTF8.GetString(bytes);
-            sdk.DownloadFile("note.bin");
-            s.Do("wait 0.1");
-            Assert.Contains("exist", downloaded);
-            sdk.UploadFile(file);
-            sdk.DownloadFile("note.bin");
-            s.Do("wait 0.1");
-            Assert.Equal("hello", downloaded);
-            Assert.Contains("sdk UploadFile " + file, s.Lines);
+            s.Put("device", "UserDatac1.bin", Session.SaveFile("d1", "2025-01-01T00:00:00", 4, "DOT", true));
+            s.StartPlaying();
+            Directory.Delete(Path.Combine(s.Folder, "device"), true);
+            using (Session again = new Session(s.Folder))
+            {
+                again.StartPlaying();
+                Assert.Contains("sdk StartNewActivityWithGameWord  DOT 4", again.Lines);
+            }
         }
     }
 }
