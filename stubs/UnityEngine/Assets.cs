@@ -14,7 +14,6 @@ namespace UnityEngine
     public sealed class TextAsset : Object
     {
         public string text { get; internal set; }
-        public byte[] bytes { get; internal set; }
     }
 
     public static class Resources
@@ -31,7 +30,7 @@ namespace UnityEngine
                 if (File.Exists(file + extension))
                 {
                     byte[] bytes = File.ReadAllBytes(file + extension);
-                    return new TextAsset { name = Path.GetFileName(path), bytes = bytes, text = Encoding.UTF8.GetString(bytes) };
+                    return new TextAsset { name = Path.GetFileName(path), text = Encoding.UTF8.GetString(bytes) };
                 }
             }
             return null;
@@ -74,8 +73,6 @@ namespace UnityEngine
         /// <summary>Off by default, so the host's output stays its own; set to see the engine's logs.</summary>
         public static bool enabled;
 
-        public static void Log(object message) { Write("log", message); }
-        public static void LogWarning(object message) { Write("warning", message); }
         public static void LogError(object message) { Write("error", message); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
 
@@ -119,12 +116,6 @@ namespace UnityEngine
         {
             string v;
             return Values.TryGetValue(key, out v) ? float.Parse(v, System.Globalization.CultureInfo.InvariantCulture) : defaultValue;
-        }
-
-        public static string GetString(string key, string defaultValue = "")
-        {
-            string v;
-            return Values.TryGetValue(key, out v) ? v : defaultValue;
         }
 
         public static void SetInt(string key, int value) { Set(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
@@ -188,8 +179,6 @@ namespace UnityEngine
 
         public byte[] bytes { get { return m_bytes; } }
 
-        public string text { get { return Encoding.UTF8.GetString(bytes); } }
-
         public Texture2D texture
         {
             get
@@ -250,18 +239,15 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { texture = texture };
         }
     }
 
     public class Material : Object
     {
-        public Color color = Color.white;
-
         public Material(string name) { this.name = name; }
     }
 
@@ -275,11 +261,7 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
-        public void Play() { isPlaying = true; }
-
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
     }
 
     public class Animator : Behaviour

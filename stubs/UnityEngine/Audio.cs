@@ -9,19 +9,17 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int frequency { get; internal set; }
-        public int channels { get; internal set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, length = (float)lengthSamples / frequency, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
 
         /// <summary>Reads a RIFF/WAVE file's header: the length is its data size over its byte rate.</summary>
         internal static AudioClip FromWav(string name, byte[] bytes)
         {
             if (bytes == null || bytes.Length < 12 || bytes[0] != 'R' || bytes[8] != 'W') return null;
-            int channels = 1, rate = 8000, byteRate = 16000, dataSize = 0;
+            int byteRate = 16000, dataSize = 0;
             int pos = 12;
             while (pos + 8 <= bytes.Length)
             {
@@ -29,8 +27,6 @@ namespace UnityEngine
                 int size = BitConverter.ToInt32(bytes, pos + 4);
                 if (id == "fmt ")
                 {
-                    channels = BitConverter.ToInt16(bytes, pos + 10);
-                    rate = BitConverter.ToInt32(bytes, pos + 12);
                     byteRate = BitConverter.ToInt32(bytes, pos + 16);
                 }
                 else if (id == "data")
@@ -39,7 +35,7 @@ namespace UnityEngine
                 }
                 pos += 8 + size + (size & 1);
             }
-            return new AudioClip { name = name, channels = channels, frequency = rate, length = byteRate > 0 ? (float)dataSize / byteRate : 0f };
+            return new AudioClip { name = name, length = byteRate > 0 ? (float)dataSize / byteRate : 0f };
         }
     }
 
@@ -49,7 +45,6 @@ namespace UnityEngine
         public static event Action<AudioClip> ClipStarted;
 
         public AudioClip clip;
-        public float volume = 1f;
         public bool loop;
 
         private bool m_playing;

@@ -184,12 +184,6 @@ namespace UnityEngine
             }
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool received = false;
@@ -229,15 +223,7 @@ namespace UnityEngine
 
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
 
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-
-        public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-
-        public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
 
@@ -250,12 +236,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-
-        public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-
-        public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -281,7 +261,6 @@ namespace UnityEngine
     public class Coroutine : YieldInstruction
     {
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
-        internal IEnumerator m_root;
         internal string m_methodName;
         internal MonoBehaviour m_owner;
         internal object m_waitFor;
@@ -374,7 +353,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
-            Coroutine c = new Coroutine { m_root = routine, m_methodName = methodName, m_owner = this };
+            Coroutine c = new Coroutine { m_methodName = methodName, m_owner = this };
             c.m_stack.Push(routine);
             m_coroutines.Add(c);
             c.Step();
@@ -385,11 +364,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName)
         {
             foreach (Coroutine c in m_coroutines.Where(c => c.m_methodName == methodName).ToList()) Stop(c);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in m_coroutines.Where(c => c.m_root == routine).ToList()) Stop(c);
         }
 
         public void StopCoroutine(Coroutine routine)

@@ -24,7 +24,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public float distance;
         public Collider collider;
 
         public Transform transform { get { return collider != null ? collider.transform : null; } }
@@ -49,7 +48,6 @@ namespace UnityEngine
 
         public int value;
 
-        public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
 
         /// <summary>The project's own layer names get the next free numbers from 8 on.</summary>
@@ -325,7 +323,7 @@ namespace UnityEngine
                 {
                     best = distance;
                     found = true;
-                    hitInfo = new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance) };
+                    hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(distance) };
                 }
             }
             return found;
