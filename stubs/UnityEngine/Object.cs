@@ -186,19 +186,12 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            bool received = false;
-            if (activeInHierarchy)
+            if (!activeInHierarchy) return;
+            foreach (Component c in m_components.ToArray())
             {
-                foreach (Component c in m_components.ToArray())
-                {
-                    MonoBehaviour b = c as MonoBehaviour;
-                    if (b == null || c.m_destroyed) continue;
-                    received |= b.CallByName(methodName, value, true);
-                }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+                MonoBehaviour b = c as MonoBehaviour;
+                if (b == null || c.m_destroyed) continue;
+                b.CallByName(methodName, value, true);
             }
         }
 
@@ -395,15 +388,15 @@ namespace UnityEngine
 
         /// <summary>
         /// Calls a method by name, private ones too, as Unity's messages do. A method returning
-        /// IEnumerator is started as a coroutine. Returns whether a method was found.
+        /// IEnumerator is started as a coroutine.
         /// </summary>
-        internal bool CallByName(string methodName, object value, bool allowArgument)
+        internal void CallByName(string methodName, object value, bool allowArgument)
         {
             MethodInfo method = null;
             if (allowArgument && value != null) method = FindMethod(GetType(), methodName, 1);
             if (method == null) method = FindMethod(GetType(), methodName, 0);
             if (method == null && allowArgument) method = FindMethod(GetType(), methodName, 1);
-            if (method == null) return false;
+            if (method == null) return;
             object[] args = null;
             if (method.GetParameters().Length == 1)
             {
@@ -417,10 +410,9 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 EngineHost.LogException(e.InnerException);
-                return true;
+                return;
             }
             if (result is IEnumerator && gameObject.activeInHierarchy) Begin((IEnumerator)result, methodName);
-            return true;
         }
 
         private static object ConvertArgument(object value, Type type)
