@@ -372,13 +372,13 @@ public class Alphabet : MonoBehaviour
 		{
 			iTweenCustom.Stop(base.gameObject, "move");
 			transform.position = m_endPositionCache;
-			StartCoroutine(WriggleRight(delay));
+			StartCoroutine("WriggleRight", delay);
 		}
 		else
 		{
 			iTweenCustom.Stop(base.gameObject, "rotate");
-			// Name-based StopCoroutine only stops coroutines started by name, so this does not
-			// stop the WriggleRight started by IEnumerator above.
+			// Name-based StopCoroutine stops only coroutines started by name, which is why the
+			// wriggle above is started by name.
 			StopCoroutine("WriggleRight");
 			StopCoroutine("WriggleLeft");
 			transform.rotation = Quaternion.Euler(m_alphabetRotation.rotation);

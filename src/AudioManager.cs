@@ -455,7 +455,7 @@ public class AudioManager : MonoBehaviourSingleton<AudioManager>
         string assetPath = "Audio/Words/Wrd-";
         string word = p_word.ToLower();
         word = p_word[0] + word.Substring(1, word.Length - 1);
-        AudioClip clip = Resources.Load(assetPath + p_word) as AudioClip;
+        AudioClip clip = Resources.Load(assetPath + word) as AudioClip;
 
         // If the word has no clip, the "Wrd-Zip" clip is returned instead.
         if(clip == null)
@@ -655,13 +655,14 @@ public class AudioManager : MonoBehaviourSingleton<AudioManager>
     }
 
     /// <summary>
-    /// For example, -80 dB gives 0.0001 and 0 dB gives 1.
+    /// The inverse of LinearToDecibel, so the root is taken. For example, -80 dB gives 0.01 and
+    /// 0 dB gives 1.
     /// </summary>
     private float DecibelToLinear(float decibel)
     {
         float linearValue;
 
-        linearValue = Mathf.Pow(10f, decibel / 20f);
+        linearValue = Mathf.Sqrt(Mathf.Pow(10f, decibel / 20f));
         
         return linearValue;
     }

@@ -170,6 +170,7 @@ public class BowlingBallController : MonoBehaviour
 
 	private void OnSwipeStart(Gesture gesture)
 	{
+		m_swipeOnBall = false;
 		if (!m_isBlockerActive)
 		{
 			Ray ray = Camera.main.ScreenPointToRay(gesture.position);
@@ -222,9 +223,11 @@ public class BowlingBallController : MonoBehaviour
 		}
 		else
 		{
-			// If the end ray hits nothing, there is no launch direction, so the handlers are added
-			// back for another try. The sounds have already played and m_isRolling is already
-			// true.
+			// If the end ray hits nothing, there is no launch direction, so the ball is stopped
+			// again and the handlers are added back for another try.
+			m_ballStopped = true;
+			m_isRolling = false;
+			m_bowlRolling.Stop();
 			SubscribeEvent();
 		}
 	}

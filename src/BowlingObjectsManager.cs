@@ -205,14 +205,15 @@ public class BowlingObjectsManager : MonoBehaviour
     private IEnumerator ICreateSlots(float p_delay)
     {
         yield return new WaitForSeconds(p_delay);
-        // Slots are destroyed again here because CreateSlots may run without a Cleanup since the
-        // last build.
+        // Slots and their planes are destroyed again here because CreateSlots may run without a
+        // Cleanup since the last build.
         if (m_slots != null && m_slots.Length != 0)
         {
             int j = 0;
             while (j < m_slots.Length)
             {
                 UnityEngine.Object.Destroy(m_slots[j]);
+                UnityEngine.Object.Destroy(m_slotsPlane[j]);
                 j++;
             }
         }

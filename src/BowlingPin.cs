@@ -104,11 +104,12 @@ public class BowlingPin : MonoBehaviour
 			float force = 2500;
 			Vector3 dir = collision.contacts[0].point - transform.position;
 			dir = dir.normalized;
-			// The force goes in at mass 1 and the mass is set back to 100 right after.
+			// The push is applied as an acceleration, as at mass 1, because a force is applied at
+			// the next physics step with the mass then set (100).
 			GetComponent<Rigidbody>().mass = 1;
 			// Adding Vector3.up to the unit contact direction lifts the pin as well as pushing it.
 			// For a flat hit the push is about 45 degrees upward.
-			GetComponent<Rigidbody>().AddForce((dir + Vector3.up) * force);
+			GetComponent<Rigidbody>().AddForce((dir + Vector3.up) * force, ForceMode.Acceleration);
 			GetComponent<Rigidbody>().mass = 100;
 		}
 

@@ -741,7 +741,7 @@ public class LessonManager : MonoBehaviour
 		// forceLesson is set. The recursive calls below pass true, so the recursion stops there.
 		if (currentLesson.Count == 0 || (!forceLesson && (childId != string.Empty && lessonsDone)))
 		{
-			if (lesson > END_LVL_HARD)
+			if (lesson > END_LVL_HARD || lessonsDone)
 			{
 				lessonsDone = true;
 				// Cycle from the specified Step
@@ -1029,7 +1029,7 @@ public class LessonManager : MonoBehaviour
 
 	/// <summary>
 	/// This uses every failed score sheet, not just one level. The lookup is by spelling only, and
-	/// a failed word missing from the list makes words[-1] throw before the check runs.
+	/// a failed word missing from the list is left out.
 	/// </summary>
 	void BuildZeroPtsLesson()
 	{
@@ -1038,7 +1038,7 @@ public class LessonManager : MonoBehaviour
 		for (int i = 0; i < zeroPtWords.Count; i++)
 		{
 			int setIndex = words.FindIndex(w => w.word == zeroPtWords[i].word);
-			WordList word = words[setIndex];
+			WordList word = setIndex != -1 ? words[setIndex] : null;
 
 			if (setIndex != -1 && word.curriculum != "custom")
 			{
@@ -1254,8 +1254,8 @@ public class LessonManager : MonoBehaviour
 		currentWord = currentLesson[whilecount];
 		currentWordIndex = whilecount;
 
-		// Skips disabled words. If a whole lesson is disabled, it loads the next lesson. Past the
-		// last lesson nothing changes, so a lesson with no enabled words loops here.
+		// Skips disabled words. If a whole lesson is disabled, it loads the next lesson and starts
+		// from its first word.
 		while (!currentWord.isEnabled)
 		{
 			whilecount++;
@@ -1268,8 +1268,8 @@ public class LessonManager : MonoBehaviour
 			{
 				if (currentLessonNumber <= END_LVL_HARD)
 				{
-					NextLesson(lesson + 1);
-					whilecount = 0;
+					NextLesson(++lesson);
+					whilecount = -1;
 				}
 			}
 		}

@@ -228,6 +228,15 @@ public class MainGameManager : MonoBehaviour {
         m_interface.OnDidSelectedChildEvent -= OnDidSelectedChildMainGameManager;
         m_interface.OnGetPrivateWordsEvent -= OnGetPrivateWords;
         m_interface.OnGetLostCharactersEvent -= OnGetLostCharacters;
+        // Touch (static)
+        EasyTouch.On_SimpleTap -= CheckPinTapped;
+        EasyTouch.On_SimpleTap -= CheckTreeTapped;
+        EasyTouch.On_SimpleTap -= CheckCoconutTapped;
+        EasyTouch.On_SimpleTap -= CheckFrontCoconutTapped;
+        EasyTouch.On_SimpleTap -= CheckShrubTapped;
+        EasyTouch.On_SimpleTap -= CheckSkyTapped;
+        EasyTouch.On_SimpleTap -= CheckAlphabetTapped;
+        EasyTouch.On_SimpleTap -= CheckWordPictureTapped;
 
         m_serverAccess.OnChildDownloadSuccessEvent -= OnResume;
         m_serverAccess.OnChildDownloadTimeoutEvent -= OnResume;
@@ -495,7 +504,7 @@ public class MainGameManager : MonoBehaviour {
                     {
                         if (m_latestWordExtraLetters == 0)
                         {
-                            if (m_prevContinueStates[m_currentLetterIndex] == ContinueState.NoChange)
+                            if (m_prevContinueStates[m_currentLetterIndex - 1] == ContinueState.NoChange)
                             {
                                 AudioClip blinkingClip = MonoBehaviourSingleton<AudioManager>.Instance.GetClipForDialog (DIALOG.PROMPT_BLINKING2);
                                 MonoBehaviourSingleton<AudioManager>.Instance.QueueAnnouncementAudio (blinkingClip);
@@ -707,6 +716,14 @@ public class MainGameManager : MonoBehaviour {
                 {
                 }
 
+                // The first entry into the UI state has subscribed these already, so any earlier
+                // set is removed first.
+                EasyTouch.On_SimpleTap -= CheckPinTapped;
+                EasyTouch.On_SimpleTap -= CheckTreeTapped;
+                EasyTouch.On_SimpleTap -= CheckCoconutTapped;
+                EasyTouch.On_SimpleTap -= CheckFrontCoconutTapped;
+                EasyTouch.On_SimpleTap -= CheckShrubTapped;
+                EasyTouch.On_SimpleTap -= CheckSkyTapped;
                 EasyTouch.On_SimpleTap += CheckPinTapped;
                 EasyTouch.On_SimpleTap += CheckTreeTapped;
                 EasyTouch.On_SimpleTap += CheckCoconutTapped;
@@ -1518,6 +1535,10 @@ public class MainGameManager : MonoBehaviour {
         {
             Utils.Log ("Forloop entered." + m_currentWordObjects [idx].GetComponent<Alphabet> ().m_letterPlacedCorrectly);
             idx++;
+        }
+        // Every spawned letter is placed, so there is none to skip.
+        if (idx == m_currentWordObjects.Count) {
+            return;
         }
 
         Utils.Log ("AddToSkippedLetters");

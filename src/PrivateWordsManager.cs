@@ -120,7 +120,7 @@ public class PrivateWordsManager
         if (l_cachePath != null && File.Exists(l_cachePath))
         {
             byte[] l_readFile = File.ReadAllBytes(l_cachePath);
-            l_existingDataStr = Encoding.Default.GetString(l_readFile, 0, l_readFile.Length);
+            l_existingDataStr = Encoding.UTF8.GetString(l_readFile, 0, l_readFile.Length);
             l_existingJsonData = JsonMapper.ToObject(l_existingDataStr);
 
             // An empty cached array is treated like no cached data, so every word is then

@@ -581,6 +581,8 @@ public class ServerAccess : MonoBehaviour {
 		string fileName = "UserData" + m_childData.childId + ".bin";
 		File.WriteAllText(filePath, result.ToString());
 		m_cachedChildData = result.ToString();
+		// Read before the reload below, which marks server data as existing.
+		bool serverDataExists = m_serverDataExists;
 		// Feeding the just-written JSON back into the server copy makes the next save merge
 		// against what was uploaded, not against the older server state.
 		LoadServerChildData(result, false);
@@ -588,7 +590,7 @@ public class ServerAccess : MonoBehaviour {
 
 		// A forced save uploads only when no server data is known to exist. This is the case after
 		// every retry has timed out.
-		if(!p_forceSave || !m_serverDataExists) {
+		if(!p_forceSave || !serverDataExists) {
 			m_interface.UploadFile(filePath);
 		}
 
@@ -830,6 +832,7 @@ public class ServerAccess : MonoBehaviour {
 							// The cached data is newer
 							Utils.Log("LoadWordListData: Offline wordlist data is latest! Replacing downloaded wordlist data with offline.");
 							completeParsedJson = cachedParsedJson;
+							m_version = int.Parse(completeParsedJson[WORDLIST_JSON_VERSION_KEY].ToString());
 						}
 						else {
 							// The downloaded data is newer

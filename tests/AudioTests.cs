@@ -35,6 +35,7 @@ public class AudioTests
             s.PlayingAt(1, "HAT");
             s.Do("hold SettingsButton\nslider BGMSlider 0.5\nslider SFXSlider 0\nslider VOXSlider 1");
             Assert.Equal(-12.04f, s.Decibels("BGMVolume"), 2);
+            Assert.Equal(0.5f, Object.FindObjectOfType<AudioManager>().GetVolume(VOLUME.BGM), 3);
             Assert.Equal(-80f, s.Decibels("SFXVolume"));
             Assert.Equal(0f, s.Decibels("VFXVolume"));
         }

@@ -111,6 +111,20 @@ public class LessonTests
     }
 
     [Fact]
+    public void ALessonWithEveryWordDisabledGivesWayToTheNextLessonsFirstWord()
+    {
+        using (Session s = new Session())
+        {
+            s.PlayingAt(1, "HAT");
+            LessonManager lessons = s.Scene.lessons;
+            lessons.SetSkippedWords(new List<SkippedLetters> { new SkippedLetters { letter = 'N' } });
+            lessons.GoToLesson(2);
+            Assert.Equal(3, lessons.currentLessonNumber);
+            Assert.Equal(Field<List<WordList>>(lessons, "currentLesson")[0].word, lessons.GetCurrentWord());
+        }
+    }
+
+    [Fact]
     public void AfterTheLastLessonIsPassedLessonsCycleWithinTheChosenStep()
     {
         string[] lastLesson = { "BLIP", "BLOCK", "FLOP", "FLED" };
@@ -127,6 +141,14 @@ public class LessonTests
             Assert.True(Field<bool>(lessons, "lessonsDone"));
             Assert.InRange(lessons.currentLessonNumber, 12, 16);
             Assert.NotEmpty(Field<List<WordList>>(lessons, "currentLesson"));
+        }
+        Session done = new Session();
+        done.Put("cloud", "UserDatac1.bin", Session.SaveFile("d1", "2025-01-01T00:00:00", 3, "PIG", true).Replace("\"lessonsDone\":\"False\"", "\"lessonsDone\":\"True\""));
+        using (Session s = done.StartPlaying())
+        {
+            Assert.True(Field<bool>(s.Scene.lessons, "lessonsDone"));
+            Assert.NotEmpty(Field<List<WordList>>(s.Scene.lessons, "currentLesson"));
+            Assert.Equal("WaitingForShot", s.State);
         }
     }
 }

@@ -108,7 +108,7 @@ public class MenuTests
             Vector3 front = GameObject.Find("FrontCoconut").transform.position;
             int mark = s.Mark;
             s.Do("tap -16 40\ntap -70 50\ntap -70 80\ntap 70 -40\ntap 70 60\ntap 0 150\nwait 0.3");
-            Assert.Equal(10, s.Since(mark).Count(l => l == "audio Ontap(1)"));
+            Assert.Equal(5, s.Since(mark).Count(l => l == "audio Ontap(1)"));
             Assert.Equal("OnTouch", s.Find<Animator>("Pin0").lastTrigger);
             Assert.NotEqual(tree, GameObject.Find("PalmTree").transform.eulerAngles);
             Assert.NotEqual(coconut, GameObject.Find("Coconut").transform.position);

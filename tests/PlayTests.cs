@@ -29,6 +29,8 @@ public class PlayTests
             Assert.True(GameObject.Find("Arrow1").activeSelf);
             s.Do("sdk OnUpdateCharacters HA\nwait 3\nroll\nwait 3");
             Assert.False(GameObject.Find("Arrow1") != null);
+            s.Do("sdk OnUpdateCharacters HT\nwait 0.05\nsdk OnUpdateCharacters HA\nwait 2");
+            Assert.Equal(Letter('T').GetRotation().z, Letter('T').transform.eulerAngles.z, 1);
             mark = s.Mark;
             s.Do("sdk OnUpdateCharacters HAt\nwait 1");
             Assert.Contains("audio Dia-Around", s.Since(mark));
@@ -94,9 +96,11 @@ public class PlayTests
             Assert.Equal(2, s.Scene.lessons.currentLessonNumber);
             s.Do("click MainGameManager ResetGameFor crab\nwait 1");
             Assert.Equal("CRAB", s.Word);
-            s.Do("click MainGameManager ResetGameFor bug\nwait 3\nroll\nwait 3\nclick MainGameManager OnSkipLetterClicked\nwait 1");
-            Assert.DoesNotContain('B', s.Word);
-            Assert.False(s.Scene.lessons.words.First(w => w.word == "BLOB").isEnabled);
+            s.Do("click MainGameManager ResetGameFor bug\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters B\nwait 3\nclick MainGameManager OnSkipLetterClicked\nwait 1");
+            Assert.Equal("BUG", s.Word);
+            s.Do("roll\nwait 3\nclick MainGameManager OnSkipLetterClicked\nwait 1");
+            Assert.DoesNotContain('U', s.Word);
+            Assert.False(s.Scene.lessons.words.First(w => w.word == "JUMP").isEnabled);
             Assert.True(s.Scene.lessons.words.First(w => w.word == "STOP").isEnabled);
         }
     }

@@ -59,7 +59,8 @@ public class ProgressTests
             Assert.NotNull(Object.FindObjectOfType<UserDataManager>().GetChildAvatarByURL("file://" + avatar));
             Assert.Equal("c1", Object.FindObjectOfType<RenterelInterface>().GetCurrentUser());
             Assert.Equal("1", s.Saved()["lastLesson"].ToString());
-            Assert.Contains("sdk UploadFile " + Path.Combine(s.Folder, "device", "UserDatac1.bin"), s.Lines);
+            // With nothing in the cloud the retries time out, and the forced save then uploads too.
+            Assert.Equal(5, s.Lines.Count(l => l == "sdk UploadFile " + Path.Combine(s.Folder, "device", "UserDatac1.bin")));
         }
     }
 

@@ -22,6 +22,8 @@ public class TutorialTests
             Assert.Contains("state TutorialDone", s.Since(mark));
             Assert.Equal("WaitingForShot", s.State);
             Assert.Equal("CAT", s.Word);
+            s.Do("roll\nwait 3\nsdk OnUpdateCharacters CA\nwait 3\nroll\nwait 3\nsdk OnUpdateCharacters CAT\nwait 8");
+            Assert.Contains("audio Wrd-Cat", s.Lines);
         }
     }
 }
