@@ -98,18 +98,23 @@ public class AccountController : MonoBehaviour
     /// </summary>
     IEnumerator DownloadChildProfile()
     {
-        if (m_strChildProfileURL != null)
+        // Kept apart from the field, which the next selection may change during the download.
+        string url = m_strChildProfileURL;
+        if (url != null)
         {
-            if (m_userDataManager.GetChildAvatarByURL(m_strChildProfileURL) == null)
+            if (m_userDataManager.GetChildAvatarByURL(url) == null)
             {
-                Utils.Log("Downloading " + m_strChildProfileURL);
-                WWW www = new WWW(m_strChildProfileURL);
-                // Download errors are not checked, so whatever bytes arrive are saved as the
-                // avatar.
+                Utils.Log("Downloading " + url);
+                WWW www = new WWW(url);
                 yield return www;
                 Utils.Log("Download complete");
                 StopCoroutine("DownloadChildProfile");
-                m_userDataManager.SaveChildAvatar(www.bytes, m_strChildProfileURL);
+                // A failed or empty download is not saved, so the next selection tries again.
+                if (string.IsNullOrEmpty(www.error) && www.bytes.Length > 0)
+                {
+                    m_userDataManager.SaveChildAvatar(www.bytes, url);
+                }
+                www.Dispose();
                 Invoke("GoToConnectScreen", 1f);
             }
             else
@@ -122,11 +127,15 @@ public class AccountController : MonoBehaviour
 
     /// <summary>
     /// Both fields are cleared after the avatar is loaded, so a second invoke before the next
-    /// selection passes a null URL to LoadAvatar2.
+    /// selection, such as the one of an earlier selection's download, does nothing.
     /// </summary>
     public void GoToConnectScreen()
     {
         Utils.Log("GoToConnectScreen");
+        if (m_strChildProfileURL == null)
+        {
+            return;
+        }
         m_inGameUICanvas.LoadAvatar2(m_strChildProfileURL);
         m_strChildProfileID = null;
         m_strChildProfileURL = null;
@@ -146,7 +155,9 @@ public class AccountController : MonoBehaviour
         else
         {
             Utils.Log("==================================================================== IMAGE NOT FOUND");
-            StartCoroutine("DownloadChildProfile");
+            // Started from the enumerator, so the name-based stop in one download leaves the
+            // others running.
+            StartCoroutine(DownloadChildProfile());
         }
     }
 }

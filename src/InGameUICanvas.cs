@@ -138,6 +138,12 @@ public class InGameUICanvas : MonoBehaviour
 	public void LoadAvatar2(string p_strChildAvatarURL)
 	{
 		Image t_avatarImage = m_avatarObj.GetComponent<Image>();
+		// Each load below makes a new texture and sprite, so the previous ones are released.
+		if(t_avatarImage.sprite != null && t_avatarImage.sprite != m_defaulSprite)
+		{
+			Destroy(t_avatarImage.sprite.texture);
+			Destroy(t_avatarImage.sprite);
+		}
 
 		byte[] m_byteImage = null;
 		if(!string.IsNullOrEmpty(p_strChildAvatarURL))
@@ -146,9 +152,8 @@ public class InGameUICanvas : MonoBehaviour
 			m_byteImage = m_userDataManager.GetChildAvatarByURL(p_strChildAvatarURL);
 		}
 
-		// The URL must be non-empty for the bytes to be non-null, so any non-null buffer passes
-		// this check, even an empty one.
-		if(m_byteImage != null && (m_byteImage.Length > 0 || !string.IsNullOrEmpty(p_strChildAvatarURL)))
+		// An empty buffer is no image, so it takes the default path below.
+		if(m_byteImage != null && m_byteImage.Length > 0)
 		{
 			Utils.Log("=================== AVATAR SIZE : " + m_byteImage.Length);
 			Texture2D a_texture = new Texture2D(1,1);
@@ -191,10 +196,10 @@ public class InGameUICanvas : MonoBehaviour
 			m_avatarObj.transform.GetComponent<RectTransform>().sizeDelta = new Vector2(110,110);
 			m_userDataManager.SetChildSelected(string.Empty);
 
+			// Any poll for an earlier child stops; only a child with a URL starts a new one.
+			StopCoroutine("CheckAvatarDownload");
 			if(!string.IsNullOrEmpty(p_strChildAvatarURL))
 			{
-				// Restarts the polling so only one poll runs for the latest URL.
-				StopCoroutine("CheckAvatarDownload");
 				StartCoroutine("CheckAvatarDownload");
 			}
 		}

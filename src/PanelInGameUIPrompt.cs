@@ -45,6 +45,10 @@ public class PanelInGameUIPrompt : MonoBehaviour {
 		if(m_userDataManager == null)
 		{
 			m_userDataManager = GameObject.FindObjectOfType<UserDataManager>();
+			if(m_userDataManager == null)
+			{
+				return;
+			}
 			m_bgm.value = m_userDataManager.GetVolume(VOLUME.BGM);
 			MonoBehaviourSingleton<AudioManager>.Instance.SetVolume(m_bgm.value, VOLUME.BGM);
 			// Sliders are 0..1, while the interface takes percent. 0.5 becomes 50.

@@ -99,6 +99,9 @@ public class PanelSDKMainMenuLogin : MonoBehaviour
 		m_interface.OnZPadDisconnectedEvent -= OnZPadDisconnected;
 		m_interface.OnLockScreenCancelledEvent -= OnLockScreenCancelled;
 		m_interface.OnDefaultLoginModeSuccesswithProfileEvent -= OnDefaultLoginModeSuccesswithProfile;
+		// A resume flow or portal lock screen still pending holds these too.
+		m_interface.OnZPadFinishSDKFlowEvent -= ContinueResumeGame;
+		m_interface.OnLockScreenUnlockedEvent -= VisitPortal;
 	}
 
 	/// <summary>
@@ -541,6 +544,8 @@ public class PanelSDKMainMenuLogin : MonoBehaviour
 	private void OnLockScreenCancelled(string p_str)
 	{
 		ResetToggles();
+		// A cancelled portal lock screen must not open the playground on a later unlock.
+		m_interface.OnLockScreenUnlockedEvent -= VisitPortal;
 
 		// The flag is cleared at once, so only the first cancel after opening a player or playset
 		// screen checks again.

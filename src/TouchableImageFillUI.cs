@@ -80,6 +80,10 @@ public class TouchableImageFillUI : MonoBehaviour, IPointerDownHandler, IPointer
 	{
 		m_bIsBorderEnable = p_bIsVisible;
 
+		// A button without a border has nothing to scale.
+		if (m_borderImage == null)
+			return;
+
 		if (p_bIsVisible)
 		{
 			// The border's tween calls ShowborderCallback by name on this object when it
@@ -146,6 +150,7 @@ public class TouchableImageFillUI : MonoBehaviour, IPointerDownHandler, IPointer
 	{
 		m_fillImage.fillAmount = 0;
 		
+		if (m_borderImage != null)
 		iTweenCustom.ScaleTo(m_borderImage.gameObject, iTweenCustom.Hash(
 		"scale", Vector3.zero,
 		"time", 0.15f,

@@ -63,8 +63,9 @@ public class WordImageCanvas : MonoBehaviour
 	{
 		#region Copied From Texture Loader 
 		// Image files are looked up as "Word Images/<word>.jpg" under StreamingAssets, so the word
-		// must match the file name exactly.
-		WWW www = new WWW(Path.Combine(Application.streamingAssetsPath, "Word Images/" + p_fileName + ".jpg"));
+		// must match the file name exactly. A plain file path (desktop, iOS) needs the file scheme.
+		string path = Path.Combine(Application.streamingAssetsPath, "Word Images/" + p_fileName + ".jpg");
+		WWW www = new WWW(path.Contains("://") ? path : "file://" + path);
 		
 		Utils.LogError(www.url);
 		while (!www.isDone)
@@ -84,9 +85,10 @@ public class WordImageCanvas : MonoBehaviour
 			Texture texture = www.texture;
 			// The texture must be a Texture2D; otherwise the cast gives null and Sprite.Create
 			// fails.
-			Sprite sprite = Sprite.Create(texture as Texture2D, new Rect(0,0, texture.width, texture.height), new Vector2(texture.width/2f, texture.height/2f));
+			Sprite sprite = Sprite.Create(texture as Texture2D, new Rect(0,0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 			m_wordImage.sprite = sprite;
 		}
+		www.Dispose();
 		#endregion
 		
 		// The canvas shows only once loading finishes, so the text and button are set while it is

@@ -68,8 +68,9 @@ public class MenuTests
         using (Session s = new Session())
         {
             string[] buttons = { "OnClickChangePlayer", "OnClickManagePlayers", "OnClickManagePlayset", "OnClickLostLetters", "OnClickCredits", "OnClickPrivacyPolicies", "OnClickTermsAndConditions", "OnClickVisitPortal" };
+            s.Do("click MainMenu OnClickVisitPortal\nsdk OnLockScreenCancelled {}\nsdk OnLockScreenUnlocked {}\nwait 0.1");
             s.Do(string.Join("\n", buttons.Select(b => "click MainMenu " + b)) + "\nsdk OnLockScreenUnlocked {}\nwait 0.1");
-            Assert.Equal(new[] { "StartSelectPlayerActivity", "StartManagePlayerActivity", "StartManagePlaysetActivity", "StartLostLettersActivity", "ShowCredits", "ShowPrivacyPolicy", "ShowTermsAndConditions", "StartParentalCheckActivity", "StartPlaygroundActivity" },
+            Assert.Equal(new[] { "StartParentalCheckActivity", "StartSelectPlayerActivity", "StartManagePlayerActivity", "StartManagePlaysetActivity", "StartLostLettersActivity", "ShowCredits", "ShowPrivacyPolicy", "ShowTermsAndConditions", "StartParentalCheckActivity", "StartPlaygroundActivity" },
                 s.Lines.Where(l => l.StartsWith("sdk ") && !l.Contains("BGM") && !l.Contains("Download") && !l.Contains("Upload") && !l.Contains("HasUserCache")).Select(l => l.Substring(4)));
             s.Do("click MainMenu OnClickAbout\nwait 0.5");
             Assert.Equal(1f, s.Find<CanvasGroup>("AboutPanel").alpha);

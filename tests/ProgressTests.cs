@@ -65,6 +65,26 @@ public class ProgressTests
     }
 
     [Fact]
+    public void QuicklySwitchingChildrenShowsTheLastOnesAvatarAndAFailedDownloadIsNotCached()
+    {
+        using (Session s = new Session())
+        {
+            string first = Path.Combine(s.Folder, "first.png"), second = Path.Combine(s.Folder, "second.png"), missing = Path.Combine(s.Folder, "missing.png");
+            File.WriteAllBytes(first, new Texture2D(40, 80).EncodeToPNG());
+            File.WriteAllBytes(second, new Texture2D(40, 60).EncodeToPNG());
+            s.Do("sdk OnDidSelectedChild {\"ChildInfo\":{\"childId\":\"c1\",\"childLevel\":\"\",\"profileImageURLString\":\"file://" + first + "\"}}\n"
+                + "sdk OnDidSelectedChild {\"ChildInfo\":{\"childId\":\"c2\",\"childLevel\":\"\",\"profileImageURLString\":\"file://" + second + "\"}}\nwait 4");
+            UserDataManager cache = Object.FindObjectOfType<UserDataManager>();
+            Assert.Equal(60, GameObject.Find("Avatar").GetComponent<Image>().sprite.texture.height);
+            Texture2D cached = new Texture2D(1, 1);
+            cached.LoadImage(cache.GetChildAvatarByURL("file://" + second));
+            Assert.Equal(60, cached.height);
+            s.Do("sdk OnDidSelectedChild {\"ChildInfo\":{\"childId\":\"c3\",\"childLevel\":\"\",\"profileImageURLString\":\"file://" + missing + "\"}}\nwait 4");
+            Assert.Null(cache.GetChildAvatarByURL("file://" + missing));
+        }
+    }
+
+    [Fact]
     public void TheNewerOfDeviceAndCloudProgressWinsAndPlayResumesThere()
     {
         using (Session s = new Session())

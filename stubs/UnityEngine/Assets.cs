@@ -177,6 +177,9 @@ namespace UnityEngine
 
         public bool isDone { get { return true; } }
 
+        /// <summary>The stand-in holds no native buffers, so there is nothing to release.</summary>
+        public void Dispose() { }
+
         public byte[] bytes { get { return m_bytes; } }
 
         public Texture2D texture
