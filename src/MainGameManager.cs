@@ -1190,7 +1190,10 @@ public class MainGameManager : MonoBehaviour {
 
     void OnBackToMainMenu ()
     {
-        m_currentFsm.TriggerEvent (ON_BACK_TO_MAIN_MENU);
+        // Before any game has started there is no machine to send it to.
+        if (m_currentFsm != null) {
+            m_currentFsm.TriggerEvent (ON_BACK_TO_MAIN_MENU);
+        }
     }
 
     void OnBallLaunch ()
@@ -2181,8 +2184,14 @@ public class MainGameManager : MonoBehaviour {
             return;
         }
 
+        // An empty list, which gives null, keeps the default tile set too.
+        List<char> letters = LostCharactersManager.ProcessLostCharacters (p_str);
+        if (letters == null) {
+            return;
+        }
+
         // The server's tile set replaces both the total and the current available letters.
-        m_totalAvailableLetters = LostCharactersManager.ProcessLostCharacters (p_str);
+        m_totalAvailableLetters = letters;
         m_currentAvailableLetters.Clear ();
         m_currentAvailableLetters.AddRange (m_totalAvailableLetters);
     }

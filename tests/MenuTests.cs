@@ -79,6 +79,8 @@ public class MenuTests
             Assert.Equal(1f, s.Find<CanvasGroup>("ManagePanel").alpha);
             s.Do("click MainMenu OnClickToggleDebug");
             Assert.NotNull(GameObject.Find("DebugPanel"));
+            s.Do("hold SettingsButton\nclick InGamePrompt OnMainMenuBtnClick\nsdk OnLockScreenUnlocked {}\nwait 0.1");
+            Assert.NotNull(GameObject.Find("MainMenu"));
         }
     }
 

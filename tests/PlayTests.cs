@@ -76,6 +76,8 @@ public class PlayTests
     {
         using (Session s = new Session())
         {
+            s.Do("sdk OnGetLostCharacters []\nwait 0.1");
+            Assert.Contains('T', s.Scene.game.m_totalAvailableLetters);
             s.Do("sdk OnGetLostCharacters [{\"id\":\"1\",\"letter\":\"H\",\"missingCharacter\":false},{\"id\":\"2\",\"letter\":\"A\",\"missingCharacter\":false},{\"id\":\"3\",\"letter\":\"T\",\"missingCharacter\":true}]");
             s.PlayingAt(1, "HAT");
             Assert.Equal(new[] { 'H', 'A' }, s.Scene.game.m_totalAvailableLetters);
