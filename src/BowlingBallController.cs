@@ -72,32 +72,32 @@ public class BowlingBallController : MonoBehaviour
 
 	public void AddOnCollideCallback(Action<Collision> p_callback)
 	{
-		m_onHitEvent = (Action<Collision>)Delegate.Combine(m_onHitEvent, p_callback);
+		m_onHitEvent += p_callback;
 	}
 
 	public void RemoveOnCollideCallback(Action<Collision> p_callback)
 	{
-		m_onHitEvent = (Action<Collision>)Delegate.Remove(m_onHitEvent, p_callback);
+		m_onHitEvent -= p_callback;
 	}
 
 	public void AddOnStopCallback(Action p_callback)
 	{
-		m_onStopEvent = (Action)Delegate.Combine(m_onStopEvent, p_callback);
+		m_onStopEvent += p_callback;
 	}
 
 	public void RemoveOnStopCallback(Action p_callback)
 	{
-		m_onStopEvent = (Action)Delegate.Remove(m_onStopEvent, p_callback);
+		m_onStopEvent -= p_callback;
 	}
 
 	public void AddOnLaunchCallback(Action p_callback)
 	{
-		m_onLaunchEvent = (Action)Delegate.Combine(m_onLaunchEvent, p_callback);
+		m_onLaunchEvent += p_callback;
 	}
 
 	public void RemoveOnLaunchCallback(Action p_callback)
 	{
-		m_onLaunchEvent = (Action)Delegate.Remove(m_onLaunchEvent, p_callback);
+		m_onLaunchEvent -= p_callback;
 	}
 
 	public List<GameObject> GetCurrentRollHits()
@@ -267,10 +267,10 @@ public class BowlingBallController : MonoBehaviour
 		// per second, and reaching the exact target calls Reset.
 		if (m_ballStopped && m_moveToTarget)
 		{
-			Vector3 vector = Vector3.MoveTowards(base.transform.position, m_currentTarget, Time.deltaTime * 100f);
+			Vector3 position = Vector3.MoveTowards(base.transform.position, m_currentTarget, Time.deltaTime * 100f);
 			GetComponent<Rigidbody>().velocity = Vector3.one;
-			base.transform.position = vector;
-			if (vector.Equals(m_currentTarget))
+			base.transform.position = position;
+			if (position.Equals(m_currentTarget))
 			{
 				m_bowlRolling.Stop();
 				Reset();
@@ -294,23 +294,23 @@ public class BowlingBallController : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		GameObject gameObject = collision.gameObject;
+		GameObject hitObj = collision.gameObject;
 		// Each pin is reported at most once per roll; Reset clears the list.
-		if (!gameObject.tag.Equals("BowlingPin") || m_currentRollHits.Contains(collision.gameObject))
+		if (!hitObj.tag.Equals("BowlingPin") || m_currentRollHits.Contains(collision.gameObject))
 		{
 			return;
 		}
-		BowlingPin component = gameObject.GetComponent<BowlingPin>();
-		if (!component.GetIsDown() && component.GetIndex() >= 0)
+		BowlingPin pin = hitObj.GetComponent<BowlingPin>();
+		if (!pin.GetIsDown() && pin.GetIndex() >= 0)
 		{
 			// Throws if no hit callback is registered. Also reached through pin chain collisions,
 			// so a pin knocked by another pin counts as the ball's hit.
 			m_onHitEvent(collision);
 			m_currentRollHits.Add(collision.gameObject);
 			// Pins with a negative index or already down are skipped.
-			component.AddChainCollisionCallback(OnCollisionEnter);
-			component.SetIsDown(true);
-			component.OnHit();
+			pin.AddChainCollisionCallback(OnCollisionEnter);
+			pin.SetIsDown(true);
+			pin.OnHit();
 		}
 	}
 
