@@ -244,28 +244,28 @@ public class BowlingObjectsManager : MonoBehaviour
         m_gameObjectPosition.x = m_gameSlotsStart;
         for (int i = 0; i < m_numberOfSlots; i++)
         {
-            GameObject gameObject = new GameObject();
-            gameObject.transform.position = m_gameObjectPosition;
-            m_slots[i] = gameObject;
-            Vector3 position = gameObject.transform.position;
+            GameObject slot = new GameObject();
+            slot.transform.position = m_gameObjectPosition;
+            m_slots[i] = slot;
+            Vector3 position = slot.transform.position;
             // Every slot plane is placed at y -5 and z -35.5, whatever the slot y and z fields
             // hold; only x comes from the layout.
             position.y = -5f;
             position.z = -35.5f;
-            GameObject gameObject2;
+            GameObject slotPlane;
             if (m_numberOfSlots != 5)
             {
-                gameObject2 = (UnityEngine.Object.Instantiate(m_slotPrefab, position, Quaternion.identity) as GameObject);
+                slotPlane = UnityEngine.Object.Instantiate(m_slotPrefab, position, Quaternion.identity) as GameObject;
             }
             else
             {
-                gameObject2 = (UnityEngine.Object.Instantiate(m_slotPrefab, position, Quaternion.identity) as GameObject);
-                Vector3 localScale = gameObject2.transform.localScale;
-                gameObject2.transform.localScale = localScale * 0.8f;
+                slotPlane = UnityEngine.Object.Instantiate(m_slotPrefab, position, Quaternion.identity) as GameObject;
+                Vector3 localScale = slotPlane.transform.localScale;
+                slotPlane.transform.localScale = localScale * 0.8f;
             }
             // A 270° turn about x lays the prefab face-up.
-            gameObject2.transform.Rotate(270f, 0f, 0f);
-            m_slotsPlane[i] = gameObject2;
+            slotPlane.transform.Rotate(270f, 0f, 0f);
+            m_slotsPlane[i] = slotPlane;
             m_gameObjectPosition.x += m_gameobjectOffset;
             if (m_numberOfSlots != 5)
             {
@@ -283,11 +283,11 @@ public class BowlingObjectsManager : MonoBehaviour
         return m_slots;
     }
 
-    private void SetSlotValues(float i, float j, float k)
+    private void SetSlotValues(float p_gameSlotsStart, float p_gameobjectOffset, float p_slotOffset)
     {
-        m_gameSlotsStart = i;
-        m_gameobjectOffset = j;
-        m_slotOffset = k;
+        m_gameSlotsStart = p_gameSlotsStart;
+        m_gameobjectOffset = p_gameobjectOffset;
+        m_slotOffset = p_slotOffset;
     }
 
     public void Cleanup()
@@ -313,22 +313,22 @@ public class BowlingObjectsManager : MonoBehaviour
         m_downedPinCount = 0;
         for (int i = 0; i < m_maxPinCount; i++)
         {
-            GameObject gameObject = m_originalPins[i];
-            BowlingPin component = gameObject.GetComponent<BowlingPin>();
-            component.SetIndex(i);
-            component.Reset();
-            Vector3 pinPosition = GetPinPosition(component, m_maxPinCount);
+            GameObject pinObject = m_originalPins[i];
+            BowlingPin pin = pinObject.GetComponent<BowlingPin>();
+            pin.SetIndex(i);
+            pin.Reset();
+            Vector3 pinPosition = GetPinPosition(pin, m_maxPinCount);
             // Pins start at height 45 so they drop onto the lane.
-            component.transform.position = new Vector3(pinPosition.x, 45f, pinPosition.z);
-            component.GetComponent<Collider>().enabled = true;
-            gameObject.transform.rotation = Quaternion.Euler(0f, GetPinAngle(i, m_maxPinCount), 0f);
+            pin.transform.position = new Vector3(pinPosition.x, 45f, pinPosition.z);
+            pin.GetComponent<Collider>().enabled = true;
+            pinObject.transform.rotation = Quaternion.Euler(0f, GetPinAngle(i, m_maxPinCount), 0f);
         }
         // Pins past the word length are frozen so they take no part in the round; this assumes
         // exactly five pooled pins.
         for (int j = m_maxPinCount; j < 5; j++)
         {
-            GameObject gameObject2 = m_originalPins[j];
-            gameObject2.GetComponent<BowlingPin>().Freeze();
+            GameObject pinObject = m_originalPins[j];
+            pinObject.GetComponent<BowlingPin>().Freeze();
         }
     }
 
@@ -336,11 +336,11 @@ public class BowlingObjectsManager : MonoBehaviour
     {
         for (int i = 0; i < m_originalPins.Length; i++)
         {
-            BowlingPin component = m_originalPins[i].GetComponent<BowlingPin>();
+            BowlingPin pin = m_originalPins[i].GetComponent<BowlingPin>();
             // Freezes every pin, or with p_downedOnly only those already down.
-            if (p_downedOnly && component.GetIsDown() || !p_downedOnly)
+            if (p_downedOnly && pin.GetIsDown() || !p_downedOnly)
             {
-                component.Freeze();
+                pin.Freeze();
             }
         }
     }
