@@ -399,10 +399,6 @@ public class MainGameManager : MonoBehaviour {
                 m_startMenu.UpdateCurrentWordDebug (m_currentWord);
                 m_objectManager.InitializeWithWord (m_currentWord);
 
-                for (string local = m_currentWord; local.Length < 8; local = local + " ")
-                {
-                }
-
                 m_interface.OnStartNewActivity (string.Empty, m_currentWord, "0");
 
                 m_objectManager.CreateSlots (0);
@@ -711,10 +707,6 @@ public class MainGameManager : MonoBehaviour {
                 m_startMenu.UpdateCurrentWordDebug (m_currentWord);
 
                 m_objectManager.InitializeWithWord (m_currentWord);
-
-                for (string local = m_currentWord; local.Length < 8; local = local + " ")
-                {
-                }
 
                 // The first entry into the UI state has subscribed these already, so any earlier
                 // set is removed first.
@@ -1215,10 +1207,8 @@ public class MainGameManager : MonoBehaviour {
 
     void OnBallCollide (Collision p_info)
     {
-        Collision info = p_info;
-
         // Collisions with anything not tagged as a pin are ignored before any counting is done.
-        if (!info.gameObject.tag.Equals ("BowlingPin"))
+        if (!p_info.gameObject.tag.Equals ("BowlingPin"))
         {
             return;
         }
@@ -1265,7 +1255,7 @@ public class MainGameManager : MonoBehaviour {
                     for (int j = 0; j < spawnString.Length; j++) {
                         // Each letter in the group is stacked 10 units higher than the one before,
                         // so the spawned letters do not overlap at the pin.
-                        SpawnLetterAtPosition (info.gameObject.transform.position + Vector3.up * 10 * j);
+                        SpawnLetterAtPosition (p_info.gameObject.transform.position + Vector3.up * 10 * j);
                     }
 
                     // The di/trigraph flag is set only when the matched phonics entry, compared as
@@ -1281,7 +1271,7 @@ public class MainGameManager : MonoBehaviour {
             }
         }
 
-        SpawnLetterAtPosition (info.gameObject.transform.position);
+        SpawnLetterAtPosition (p_info.gameObject.transform.position);
     }
 
     void OnLetterFall (Alphabet p_letter)
@@ -1774,7 +1764,7 @@ public class MainGameManager : MonoBehaviour {
 		// This is true when the board starts with the whole expected prefix. For example, with
 		// expected "CA", both "CAT" and "CA" count. It stops the wrong-letter voice prompt when
 		// the only problem is extra letters after a correct start.
-		bool b_isFirstLetterIncorrectPositionNote = ((m_latestWord.Length >= p_expectedWord.Length) && m_latestWord.Substring (0, p_expectedWord.Length).PadRight(p_expectedWord.Length, ' ').Equals (p_expectedWord)) ?  true : false;
+		bool b_startsWithExpectedWord = ((m_latestWord.Length >= p_expectedWord.Length) && m_latestWord.Substring (0, p_expectedWord.Length).PadRight(p_expectedWord.Length, ' ').Equals (p_expectedWord)) ?  true : false;
         
         for (int i = 0; i < continueStates.Length; i++)
         {
@@ -1806,7 +1796,7 @@ public class MainGameManager : MonoBehaviour {
                     // The spoken wrong-letter feedback plays once, when the slot first becomes
                     // incorrect. It is held back while the board shows a correct prefix plus
                     // extras.
-                    if (m_prevContinueStates [i] != ContinueState.IncorrectLetter && m_currentLetter != null && !b_isFirstLetterIncorrectPositionNote && m_currentFsm.GetCurrentState ().GetName () != WAITING_FOR_BOARD_CLEAR) {
+                    if (m_prevContinueStates [i] != ContinueState.IncorrectLetter && m_currentLetter != null && !b_startsWithExpectedWord && m_currentFsm.GetCurrentState ().GetName () != WAITING_FOR_BOARD_CLEAR) {
                         MonoBehaviourSingleton<AudioManager>.Instance.QueueAnnouncementAudio (MonoBehaviourSingleton<AudioManager>.Instance.GetInfoClipForLetter (m_latestWord [i]), true);
                         MonoBehaviourSingleton<AudioManager>.Instance.QueuePlacementErrorAudioClip (contState, false);
                     }
@@ -1911,7 +1901,7 @@ public class MainGameManager : MonoBehaviour {
                     StartCoroutine (m_currentFsm.TimedEventTrigger (ON_WORD_COMPLETED, null, 0.5f * index));
                 }
             } else {
-                if (b_isFirstLetterIncorrectPositionNote) {
+                if (b_startsWithExpectedWord) {
                     // With a correct start, every non-blank character after the prefix counts as
                     // an extra. For example, expected "CA" and board "CAT " gives one extra, which
                     // triggers the single "remove extra" prompt.
