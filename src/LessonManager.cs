@@ -159,34 +159,34 @@ public class LessonManager : MonoBehaviour
 	}
 
 	//* INITIALIZE CHILD DATA USING SERVER OR LOCAL DATA * /
-	public void InitializeChildData(ChildData m_child)
+	public void InitializeChildData(ChildData p_child)
 	{
 		// Initialize Child Data
-		childId = m_child.childId;
-		saveId = m_child.saveId;
+		childId = p_child.childId;
+		saveId = p_child.saveId;
 
 		// Apply scoreSheets
 		ClearScoreSheets();
 		for (int i = 0; i < words.Count; i++)
 		{
-			int index = m_child.scoreSheets.FindIndex(sheet => sheet.word == words[i].word && sheet.curriculum == words[i].curriculum && sheet.family == words[i].family);
+			int index = p_child.scoreSheets.FindIndex(sheet => sheet.word == words[i].word && sheet.curriculum == words[i].curriculum && sheet.family == words[i].family);
 			if (index >= 0)
 			{
 				int index2 = scoreSheets.FindIndex(sheet => sheet.word == words[i].word && sheet.curriculum == words[i].curriculum && sheet.family == words[i].family);
-				scoreSheets[index2].score = m_child.scoreSheets[index].score;
-				scoreSheets[index2].correct = m_child.scoreSheets[index].correct;
-				scoreSheets[index2].incorrect = m_child.scoreSheets[index].incorrect;
+				scoreSheets[index2].score = p_child.scoreSheets[index].score;
+				scoreSheets[index2].correct = p_child.scoreSheets[index].correct;
+				scoreSheets[index2].incorrect = p_child.scoreSheets[index].incorrect;
 			}
 		}
 
-		if (wordlistVersion == m_child.lastWordlistVersion)
+		if (wordlistVersion == p_child.lastWordlistVersion)
 		{
-			lastWord = m_child.lastWord;
+			lastWord = p_child.lastWord;
 		}
 
 		// Apply tutorial and lessons done
-		tutorialDone = m_child.tutorialDone;
-		lessonsDone = m_child.lessonsDone;
+		tutorialDone = p_child.tutorialDone;
+		lessonsDone = p_child.lessonsDone;
 
 		// Generate lessons based on child's scoresheets
 		playingSupplementaryLesson = false;
@@ -194,7 +194,7 @@ public class LessonManager : MonoBehaviour
 		ResetSupplementaryLesson();
 		currentWordIndex = -1; // to be able to get your last word
 		removeAlreadyEncounteredWords = true;
-		Initialize(m_child.lastLesson.ToString());
+		Initialize(p_child.lastLesson.ToString());
 	}
 
 	//* INITIALIZE WORDLIST DATA USING SERVER OR LOCAL DATA * /
@@ -583,7 +583,7 @@ public class LessonManager : MonoBehaviour
 					// Review words (lesson 0) also count toward the points, but the target is 80%
 					// of the original level words only, truncated. For example, 13 words give a
 					// target of (int)10.4 = 10.
-					pointsForTheLevel = result.Where(s => { bool p = true; return s.score == p; }).ToList().Count;
+					pointsForTheLevel = result.Where(s => s.score).ToList().Count;
 					Utils.LogError("moveToNextLevel: points required to move to next level: " + pointsForTheLevel + "/" + (int)(originalLevelWords.Count * 0.8));
 
 					if (pointsForTheLevel >= (int)(originalLevelWords.Count * 0.8))
@@ -827,7 +827,6 @@ public class LessonManager : MonoBehaviour
 	List<WordList> BuildNonLinearLesson(List<WordList> sourceList, int lesson, bool p_insertReviewWord)
 	{
 		List<WordList> sortedLesson = sourceList.OrderBy(word => word.curriculum).ThenBy(word => word.family).ToList();
-		List<WordList> wordList = sortedLesson;
 		List<WordList> result = new List<WordList>();
 
 		for (int i = 0; i < sortedLesson.Count; i++)
@@ -863,8 +862,7 @@ public class LessonManager : MonoBehaviour
 		if (!p_insertReviewWord)
 		{
 			Utils.Log("Number of words: " + result.Count);
-			wordList = result;
-			return wordList;
+			return result;
 		}
 
 		// insert initial review
@@ -908,8 +906,7 @@ public class LessonManager : MonoBehaviour
 		}
 
 		Utils.Log("Number of words: " + result.Count);
-		wordList = result;
-		return wordList;
+		return result;
 	}
 
 	// get a random phonics and move it to the beginning of currentLesson
