@@ -136,7 +136,7 @@ public class AccountController : MonoBehaviour
         {
             return;
         }
-        m_inGameUICanvas.LoadAvatar2(m_strChildProfileURL);
+        m_inGameUICanvas.LoadAvatarByURL(m_strChildProfileURL);
         m_strChildProfileID = null;
         m_strChildProfileURL = null;
     }

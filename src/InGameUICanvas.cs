@@ -90,14 +90,14 @@ public class InGameUICanvas : MonoBehaviour
 	{
 		Image t_avatarImage = m_avatarObj.GetComponent<Image>();
 
-		byte[] m_byteImage = m_userDataManager.GetChildAvatarByID(p_strChildID);
+		byte[] byteImage = m_userDataManager.GetChildAvatarByID(p_strChildID);
 		// Only DebugDownloadAvatar flips this flag. Without it, LoadAvatar always shows the
 		// default.
 		if(m_bIsValue)
 		{
 			// LoadImage replaces the 1x1 placeholder with the decoded image's size.
 			Texture2D a_texture = new Texture2D(1,1);
-			a_texture.LoadImage(m_byteImage);
+			a_texture.LoadImage(byteImage);
 			Utils.Log("Avatar Loaded");
 
 			// fit avatar on rect width
@@ -135,7 +135,7 @@ public class InGameUICanvas : MonoBehaviour
 		}
 	}
 
-	public void LoadAvatar2(string p_strChildAvatarURL)
+	public void LoadAvatarByURL(string p_strChildAvatarURL)
 	{
 		Image t_avatarImage = m_avatarObj.GetComponent<Image>();
 		// Each load below makes a new texture and sprite, so the previous ones are released.
@@ -145,19 +145,19 @@ public class InGameUICanvas : MonoBehaviour
 			Destroy(t_avatarImage.sprite);
 		}
 
-		byte[] m_byteImage = null;
+		byte[] byteImage = null;
 		if(!string.IsNullOrEmpty(p_strChildAvatarURL))
 		{
 			m_strAvatarURL = p_strChildAvatarURL;
-			m_byteImage = m_userDataManager.GetChildAvatarByURL(p_strChildAvatarURL);
+			byteImage = m_userDataManager.GetChildAvatarByURL(p_strChildAvatarURL);
 		}
 
 		// An empty buffer is no image, so it takes the default path below.
-		if(m_byteImage != null && m_byteImage.Length > 0)
+		if(byteImage != null && byteImage.Length > 0)
 		{
-			Utils.Log("=================== AVATAR SIZE : " + m_byteImage.Length);
+			Utils.Log("=================== AVATAR SIZE : " + byteImage.Length);
 			Texture2D a_texture = new Texture2D(1,1);
-			a_texture.LoadImage(m_byteImage);
+			a_texture.LoadImage(byteImage);
 			Utils.Log("Avatar Loaded");
 
 			// fit avatar on rect width
@@ -222,9 +222,9 @@ public class InGameUICanvas : MonoBehaviour
 		StopCoroutine("CheckAvatarDownload");
 		if(byteImage != null && byteImage.Length > 0)
 		{
-			Utils.Log("LoadAvatar2 :: called ");
+			Utils.Log("LoadAvatarByURL :: called ");
 			// Loading again now finds the bytes and shows the downloaded avatar.
-			LoadAvatar2(m_strAvatarURL);
+			LoadAvatarByURL(m_strAvatarURL);
 		}
 	}
 
