@@ -14,7 +14,7 @@ public class Dashboard : MonoBehaviour {
     private void Start()
     {
         // Stops the screen dimming or locking on its own while the game runs.
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         m_fpsCounter.SetActive(true);
         m_basicDebug.gameObject.SetActive(false);
     }

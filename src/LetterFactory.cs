@@ -10,15 +10,11 @@ public class LetterFactory : MonoBehaviourSingleton<LetterFactory>
     /// </summary>
     public GameObject GetLetter(int index)
     {
-        GameObject is_obj = Instantiate(alphabets[index]) as GameObject;
-
-        return is_obj;
+        return Instantiate(alphabets[index]) as GameObject;
     }
 
     public GameObject GetLetter(int index, Vector3 position, Quaternion rotation)
     {
-        GameObject is_obj = Instantiate(alphabets[index], position, rotation) as GameObject;
-
-        return is_obj;
+        return Instantiate(alphabets[index], position, rotation) as GameObject;
     }
 }

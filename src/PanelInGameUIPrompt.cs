@@ -172,8 +172,8 @@ public class PanelInGameUIPrompt : MonoBehaviour {
 		MonoBehaviourSingleton<AudioManager>.Instance.Pause(false);
 	}
 
-	public void EnableStepButtons(bool m_isEnabled){
-		m_stepSelectBtn.SetActive(m_isEnabled);
+	public void EnableStepButtons(bool p_isEnabled){
+		m_stepSelectBtn.SetActive(p_isEnabled);
 	}
 		
 	public void SetCurrentStepButtonActive(int step){
